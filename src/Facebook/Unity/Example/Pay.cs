@@ -1,0 +1,31 @@
+namespace Facebook.Unity.Example
+{
+    using UnityEngine;
+
+    /// <summary>
+    /// Sample menu that sends one canvas payment request for the product typed into the text field,
+    /// reporting the outcome through the shared result handler.
+    /// </summary>
+    internal class Pay : MenuBase
+    {
+        private string payProduct = string.Empty;
+
+        protected override void GetGui()
+        {
+            this.LabelAndTextField("Product: ", ref this.payProduct);
+
+            if (this.Button("Call Pay"))
+            {
+                this.CallFBPay();
+            }
+
+            GUILayout.Space(10);
+        }
+
+        private void CallFBPay()
+        {
+            // Quantity is fixed at 1 and every optional argument is passed as null.
+            FB.Canvas.Pay(this.payProduct, "purchaseitem", 1, null, null, null, null, null, this.HandleResult);
+        }
+    }
+}
