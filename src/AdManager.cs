@@ -164,7 +164,7 @@ public class AdManager : MonoBehaviour
 	/// The error alert is shown only when no provider could show a video and the caller asked for
 	/// it.
 	/// </summary>
-	public void showRewardVideo(string place, bool showError)
+	public void showRewardVideo(string place, bool showError = true)
 	{
 		foreach(IAdProvider provider in m_providers)
 		{

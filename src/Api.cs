@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class Api : MonoBehaviour
 {
-	public const string BASE_URL = "https://mobile.game.example/api/v1/";
+	public static readonly string BASE_URL = System.Environment.GetEnvironmentVariable("GAME_API_URL") ?? "https://mobile.game.example/api/v1/";
 
 	/// <summary>
 	/// All handlers take a ResponseData__ subtype so sendResponse can attach the error in one

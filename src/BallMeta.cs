@@ -83,7 +83,7 @@ public class BallMeta : ISerializable
     /// a and b are array indices, not level numbers. Each level is scored as damage + damageRadius
     /// + health; without percents the result is B's score divided by A's.
     /// </summary>
-    public float diffBetweenUpgradeLevels(int a, int b, bool percents)
+    public float diffBetweenUpgradeLevels(int a, int b, bool percents = false)
     {
         BallUpgradeLevelMeta levelA = upgradeLevels[a];
         BallUpgradeLevelMeta levelB = upgradeLevels[b];

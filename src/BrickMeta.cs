@@ -78,7 +78,7 @@ public class BrickMeta : ISerializable
     /// a and b are array indices. A level's score sums bomb damage and radius, sniper damage,
     /// bullet speed and frequency, and health; cannon values are not counted.
     /// </summary>
-    public float diffBetweenUpgradeLevels(int a, int b, bool percents)
+    public float diffBetweenUpgradeLevels(int a, int b, bool percents = false)
     {
         BrickUpgradeLevelMeta levelA = upgradeLevels[a];
         BrickUpgradeLevelMeta levelB = upgradeLevels[b];

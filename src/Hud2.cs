@@ -64,7 +64,7 @@ public class Hud2 : MonoBehaviour
 		
 		// Runs on every call, even when the display already exists, and resets the skill power and
 		// the bar.
-		sharedHud.skillBar.writeSkillPower(Session.sharedSession.globalSettings.skillPowerAtLevelStartup);
+		sharedHud.skillBar.writeSkillPower((long)Session.sharedSession.globalSettings.skillPowerAtLevelStartup);
 		sharedHud.writeStarsProgress(isMultiplayer, 0, null);
 	}
 	

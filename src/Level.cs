@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Analytics;
+using static Analytics;
 using UnityEngine;
 
 public class Level : UnityEngine.MonoBehaviour

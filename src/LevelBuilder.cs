@@ -192,6 +192,32 @@ public class LevelBuilder : MonoBehaviour {
 	}
 	
 	/// <summary>
+	/// Builds only the victim's bricks (preview mode) under a new container and hands each to
+	/// flattenMap; levelSize is the brick grid's size in world units. The caller destroys the
+	/// returned container.
+	/// </summary>
+	public GameObject buildPreviewLevelWithVictimUserMetaData(UserMeta userMeta, FLATTEN_MAP flattenMap, out Vector2 levelSize) {
+		LevelMeta levelMeta = (null != userMeta.baseLevelMeta) ? userMeta.baseLevelMeta : Session.sharedSession.defaultBaseMeta;
+		
+		GameObject previewGo = new GameObject("preview_level");
+		previewGo.transform.parent = transform;
+		previewGo.transform.localScale = Vector3.one;
+		previewGo.transform.localPosition = Vector3.zero;
+		
+		Brick[,] bricks = buildBricksForLevelMeta(levelMeta, previewGo, true);
+		foreach (Brick brick in bricks) {
+			if (null != brick) {
+				flattenMap(brick);
+			}
+		}
+		
+		// Pixels to world units, as the brick positions: columns along x, lines along y.
+		levelSize = new Vector2(LevelMeta.kRowsNum * (m_brickSize.x + m_brickSpacing.x) - m_brickSpacing.x,
+		                        LevelMeta.kLinesNum * (m_brickSize.y + m_brickSpacing.y) - m_brickSpacing.y) / 100;
+		return previewGo;
+	}
+	
+	/// <summary>
 	/// levelMeta must not be null; its fields are read for the name before buildBricksForLevelMeta
 	/// does its own null check.
 	/// </summary>

@@ -193,7 +193,7 @@ public class LevelEditor : MonoBehaviour
 
 		public override void onLooseFocus()
 		{
-			base.onGainFocus();
+			base.onLooseFocus();
 		}
 	}
 	

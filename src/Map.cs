@@ -375,7 +375,7 @@ public class Map : MonoBehaviour, ITableViewDelegate, ITableViewCellSelectionDel
 
                 sender.end( true, delegate ( TutorialRunner dummy) {
                     
-                    PopupUpgrades2.openSharedPopup( mapButtonAction: false );
+                    PopupUpgrades2.openSharedPopup( myBaseUnlocked: false );
 
                 });
 

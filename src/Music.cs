@@ -87,7 +87,7 @@ public class Music : MonoBehaviour
 		get { return m_ingameThemeClips.Length; }
 	}
 
-	public void playMainThemeSound(int index) {
+	public void playMainThemeSound(int index = 0) {
 		// Clamps the index into range, e.g. 5 with three clips plays clip 2.
 		int correctIndex = Mathf.Max(0, Mathf.Min(index, mainThemeSongsNum - 1));
 		m_playingIngameSound = false;

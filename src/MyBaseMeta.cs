@@ -94,7 +94,7 @@ public class MyBaseMeta : ISerializable {
 	/// A null build-time grid keeps the previous mapping, so only the layout is replaced. Both
 	/// matrices must be at least kLinesNum x kRowsNum.
 	/// </summary>
-	public void applyEdit(LevelMeta.BrickMappingNode[,] _brickMapping, float[,] _brickBuildTime){
+	public void applyEdit(LevelMeta.BrickMappingNode[,] _brickMapping, float[,] _brickBuildTime = null){
 		m_onlineLevelMeta.assignBrickMapping(_brickMapping);
 		if(_brickBuildTime != null){
 			m_brickBuildTimeMapping = new Dictionary();

@@ -44,7 +44,7 @@ public class PopupBuyLifes2:Popup2 {
     /// Opens the popup only when it applies. With restrict false it opens whenever lives are below
     /// the maximum, and with restrict true only when none are left. Returns whether it opened.
     /// </summary>
-    public static bool openSharedPopupIfMust(COMPLETION_BLOCK completionBlock, bool restrict = true) {
+    public static bool openSharedPopupIfMust(COMPLETION_BLOCK completionBlock = null, bool restrict = true) {
         if (!restrict && Session.sharedSession.userStatus.lifesNum < Session.sharedSession.globalSettings.maximumLifesNum) {
             openSharedPopup(completionBlock);
             return true;

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 using Ad;
 using Metrics;
-using Engine;
+using static Engine;
 
 /// <summary>
 /// Confirmation popup for one upgrade; pays in silver, or opens the silver-shortfall popup and

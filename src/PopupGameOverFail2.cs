@@ -2,7 +2,7 @@ using UnityEngine;
 
 using Ad;
 using Metrics;
-using Engine;
+using static Engine;
 
 /// <summary>
 /// Shown after a lost match; retry rebuilds the same level, back returns to the base or the map.

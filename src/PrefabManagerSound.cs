@@ -38,6 +38,7 @@ public class PrefabManagerSound : MonoBehaviour
         PopupDissapear,
 
         Unknown,
+        COMBO_ORANGE = Star1,
     }
 
     [Serializable]

@@ -11,6 +11,7 @@ public class ReqResMeta : ISerializable {
 
 	public enum Status{
 		Pending = 0,
+		Unhandle = Pending,
 		Accepted = 1,
 		Rejected = 2,
 		Handled = 3

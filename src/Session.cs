@@ -1904,7 +1904,7 @@ public class Session : MonoBehaviour
         );
     }
     
-    public void saveMultiplayerGame(UserMeta victimUserMeta, bool win, int stars, int trophys, float silver_won, OPERATION_COMPLETION completion)
+    public void saveMultiplayerGame(UserMeta victimUserMeta, bool win, int stars, int trophys, float silver_won, OPERATION_COMPLETION completion = null)
     {
         float silver_stolen = 0;
         

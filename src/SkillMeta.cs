@@ -47,7 +47,7 @@ public class SkillMeta : ISerializable {
 	/// duration and frequency count by absolute value. Example: A sums to 10 and B to 15, so the
 	/// plain ratio is 1.5 and the percents branch gives 15*10/100 = 1.5.
 	/// </summary>
-	public float diffBetweenUpgradeLevels(int a, int b, bool percents){
+	public float diffBetweenUpgradeLevels(int a, int b, bool percents = false){
 		SkillUpgradeLevelMeta metaA = upgradeLevels[a];
 		SkillUpgradeLevelMeta metaB = upgradeLevels[b];
 		

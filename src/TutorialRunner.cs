@@ -119,7 +119,7 @@ public class TutorialRunner : MonoBehaviour
         return this;
     }
 
-    public TutorialRunner end(bool markAsCompleted, TRANSITION_COMPLETION completion)
+    public TutorialRunner end(bool markAsCompleted, TRANSITION_COMPLETION completion = null)
     {
         if (markAsCompleted)
         {
