@@ -1,6 +1,6 @@
-// Stand-in for Unity packages and imported-only namespaces: UnityStandardAssets.ImageEffects (BlurOptimized),
-// the JellySprite asset (UnityJellySprite, JellySpriteReferencePoint), UnityEngine.SocialPlatforms,
-// UnityEngine.AI and UnityEngine.Serializer. Nothing is rendered.
+// Stand-in for the Unity engine (its packages and imported-only namespaces): UnityStandardAssets.ImageEffects
+// (BlurOptimized), the JellySprite asset (UnityJellySprite, JellySpriteReferencePoint), UnityEngine.SocialPlatforms,
+// UnityEngine.AI and UnityEngine.Serialization. Nothing is rendered.
 using UnityEngine;
 
 namespace UnityStandardAssets.ImageEffects

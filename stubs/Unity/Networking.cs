@@ -59,10 +59,13 @@ namespace UnityEngine
 
         void Finish(byte[] body, string error)
         {
-            if (m_isDone) return;
-            m_bytes = body ?? new byte[0];
-            m_error = error;
-            m_isDone = true;
+            lock (m_cancel)
+            {
+                if (m_isDone) return;
+                m_bytes = body ?? new byte[0];
+                m_error = error;
+                m_isDone = true;
+            }
         }
 
         public bool isDone { get { return m_isDone; } }

@@ -13,11 +13,16 @@ namespace UnityEngine
         [NonSerialized] internal bool m_destroyed, m_dying;
         [NonSerialized] string m_name = "";
 
-        public string name { get { return m_name; } set { m_name = value; } }
+        /// A component's name is its GameObject's.
+        public string name
+        {
+            get { return this is Component c && c.m_gameObject != null ? c.m_gameObject.name : m_name; }
+            set { if (this is Component c && c.m_gameObject != null) c.m_gameObject.name = value; else m_name = value; }
+        }
 
         public int GetInstanceID() { return m_id; }
 
-        public override string ToString() { return m_name + " (" + GetType().FullName + ")"; }
+        public override string ToString() { return name + " (" + GetType().FullName + ")"; }
         public override bool Equals(object other) { return other is Object o ? this == o : other == null && m_destroyed; }
         public override int GetHashCode() { return m_id; }
 

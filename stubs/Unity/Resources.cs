@@ -146,7 +146,6 @@ namespace UnityEngine
             go.transform.SetParentQuietly(owner.transform);
             if (!isComponent) return go;
             var component = type == typeof(Transform) ? go.transform : go.AddComponent(type);
-            if (type == typeof(RectTransform)) component = go.transform;
             // A script placeholder stays inactive, so that it does not run until the game activates it.
             if (component is MonoBehaviour && type.Assembly != typeof(Object).Assembly) go.SetActiveQuietly(false);
             foreach (var c in go.m_components.ToArray()) Fill(c, default, go, depth + 1);
@@ -171,7 +170,8 @@ namespace UnityEngine
             if (typeof(Object).IsAssignableFrom(type))
             {
                 GameObject go = null;
-                if (v.TryGetProperty("ref", out var r))
+                if (v.ValueKind != JsonValueKind.Object) Debug.LogError("Resources: " + name + " needs {\"ref\"}, {\"prefab\"} or {\"object\"}");
+                else if (v.TryGetProperty("ref", out var r))
                 {
                     var path = r.GetString();
                     go = path == "" ? m_root : m_root.transform.Find(path)?.gameObject;

@@ -23,7 +23,9 @@ namespace UnityEngine
                 list = new List<FieldInfo>();
                 for (var t = type; t != null && t != typeof(object); t = t.BaseType)
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (!f.IsInitOnly && (f.Attributes & FieldAttributes.NotSerialized) == 0 && IsSerializable(f.FieldType)
+#pragma warning disable SYSLIB0050 // [NonSerialized] is the marker Unity reads too
+                        if (!f.IsInitOnly && !f.IsNotSerialized && IsSerializable(f.FieldType)
+#pragma warning restore SYSLIB0050
                             && (f.IsPublic || f.IsDefined(typeof(SerializeField), false) || t.Assembly == typeof(Object).Assembly))
                             list.Add(f);
                 return s_fields[type] = list;

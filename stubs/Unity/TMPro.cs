@@ -1,5 +1,5 @@
-// Stand-in for TextMesh Pro (TMPro): text components keep their text and colour; nothing is laid out, so the
-// text bounds are empty.
+// Stand-in for the Unity engine (TMPro, TextMesh Pro): text components keep their text and colour; nothing is
+// laid out, so the text bounds are empty.
 using System;
 using UnityEngine;
 using UnityEngine.UI;
