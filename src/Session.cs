@@ -1529,7 +1529,10 @@ public class Session : MonoBehaviour
                         {
                             m_userMeta = responseData.userMeta;
                             writeJsonData(kUserMetaCacheName, responseData.userMetaDict);
-                            writeJsonData(userDependentCacheName(kUserStatusMetaPendingCacheName), commitDict);
+                            // The cache, not commitDict: a pass during the push may have cached newer commits.
+                            Dictionary cachedDict = readJsonData(userDependentCacheName(kUserStatusMetaPendingCacheName));
+                            cachedDict.markPushDone();
+                            writeJsonData(userDependentCacheName(kUserStatusMetaPendingCacheName), cachedDict);
                         }
                         
                         NotificationCenter.defaultCenter.postNotification(kSessionDidSyncUserStatusNotification, this, responseData.error, null);

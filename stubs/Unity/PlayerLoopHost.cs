@@ -47,10 +47,11 @@ namespace UnityEngine
             foreach (var o in destroys) DestroyNow(o);
         }
 
-        /// OnApplicationPause(paused) to every live component that has it.
+        /// OnApplicationPause(paused) to every live component (on an active object) that has it.
         public static void SendApplicationPause(bool paused)
         {
-            foreach (var mb in LiveBehaviours()) Call(mb, "OnApplicationPause", paused);
+            foreach (var mb in LiveBehaviours())
+                if (mb.m_awoken && mb.gameObject.activeInHierarchy) Call(mb, "OnApplicationPause", paused);
         }
 
         /// Destroys every live object at once and clears the engine's state (time, input, caches, callbacks).
@@ -65,7 +66,6 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             AndroidJavaObject.Reset();
-            s_frame = 0;
         }
 
         /// The JSON file PlayerPrefs are kept in; setting it loads that file. null = in memory only.
@@ -107,7 +107,7 @@ namespace UnityEngine
 
         // ---- engine internals ----
 
-        static bool Runs(MonoBehaviour mb) { return !mb.m_destroyed && mb.enabled && mb.gameObject.activeInHierarchy; }
+        static bool Runs(MonoBehaviour mb) { return mb.m_awoken && !mb.m_destroyed && mb.enabled && mb.gameObject.activeInHierarchy; }
 
         static List<MonoBehaviour> LiveBehaviours()
         {
@@ -151,6 +151,7 @@ namespace UnityEngine
         {
             try { m.Invoke(target, args); }
             catch (TargetInvocationException e) { LogException(e.InnerException); }
+            catch (ArgumentException e) { LogException(e); }
         }
 
         internal static void LogException(Exception e)

@@ -17,7 +17,8 @@ namespace UnityEngine
             if (path == null || !File.Exists(path)) return;
             using var doc = JsonDocument.Parse(File.ReadAllText(path));
             foreach (var p in doc.RootElement.EnumerateObject())
-                s_values[p.Name] = p.Value.ValueKind == JsonValueKind.Number ? p.Value.GetInt32() : (object)p.Value.GetString();
+                s_values[p.Name] = p.Value.ValueKind == JsonValueKind.Number && p.Value.TryGetInt32(out var i) ? i
+                    : p.Value.ValueKind == JsonValueKind.String ? p.Value.GetString() : (object)p.Value.GetRawText();
         }
 
         public static int GetInt(string key, int defaultValue = 0) { return s_values.TryGetValue(key, out var v) && v is int i ? i : defaultValue; }

@@ -85,8 +85,8 @@ namespace UnityEngine
             return go;
         }
 
-        /// Sets the fields the descriptor gives (a public settable property of that name also works) and fills
-        /// the rest as Unity would; placeholders hang under owner.
+        /// Sets the serialized fields the descriptor gives (a public settable property of that name also works)
+        /// and fills the rest as Unity would; placeholders hang under owner.
         void Fill(object target, JsonElement fields, GameObject owner, int depth)
         {
             var given = new HashSet<string>();
@@ -94,25 +94,15 @@ namespace UnityEngine
                 foreach (var p in fields.EnumerateObject())
                 {
                     given.Add(p.Name);
-                    var f = FindField(target.GetType(), p.Name);
+                    var f = Serializer.Fields(target.GetType()).Find(x => x.Name == p.Name);
                     if (f != null) { f.SetValue(target, Convert(p.Value, f.FieldType, owner, p.Name, depth)); continue; }
                     var prop = target.GetType().GetProperty(p.Name, BindingFlags.Instance | BindingFlags.Public);
                     if (prop != null && prop.CanWrite) prop.SetValue(target, Convert(p.Value, prop.PropertyType, owner, p.Name, depth));
-                    else Debug.LogError("Resources: " + target.GetType().Name + " has no field " + p.Name);
+                    else Debug.LogError("Resources: " + target.GetType().Name + " has no serialized field " + p.Name);
                 }
             foreach (var f in Serializer.Fields(target.GetType()))
                 if (!given.Contains(f.Name))
                     f.SetValue(target, Default(f.GetValue(target), f.FieldType, owner, f.Name, depth));
-        }
-
-        static FieldInfo FindField(Type type, string name)
-        {
-            for (var t = type; t != null; t = t.BaseType)
-            {
-                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) return f;
-            }
-            return null;
         }
 
         /// An omitted field as deserialized: strings "", sequences empty, [Serializable] classes new and filled,

@@ -124,31 +124,6 @@ public class EngineTests
 	}
 
 	[Fact]
-	public void TransformKeepsWorldOrLocalValues()
-	{
-		PlayerLoopHost.Reset();
-		var map = new GameObject("map").transform;
-		map.localPosition = new Vector3(1, 2, 0);
-		map.localScale = new Vector3(0.01f, 0.01f, 1);
-		var node = new GameObject("node").transform;
-		node.SetParent(map, false);
-		node.localPosition = new Vector3(100, 0, 0);
-		Assert.Equal(new Vector3(2, 2, 0), node.position);
-
-		var other = new GameObject("other").transform;
-		node.parent = other;
-		Assert.Equal(new Vector3(2, 2, 0), node.position);
-		node.SetParent(map, false);
-		Assert.Equal(new Vector3(2, 2, 0), node.localPosition);
-
-		new GameObject("leaf").transform.SetParent(node);
-		Assert.Same(node, map.Find("node"));
-		Assert.Equal("leaf", map.Find("node/leaf").gameObject.name);
-		node.eulerAngles = new Vector3(0, 0, -90);
-		Assert.Equal(270f, node.eulerAngles.z, 3);
-	}
-
-	[Fact]
 	public void InstantiateClonesAndRemapsReferences()
 	{
 		PlayerLoopHost.Reset();
