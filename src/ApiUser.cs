@@ -117,7 +117,7 @@ public class ApiUser : Api
 
 	/// <summary>
 	/// Offline, this calls offlineSaveDelegate(true) and returns without calling responseHandler.
-	/// After a server reply it calls the handler first and then offlineSaveDelegate(false).
+	/// Otherwise it calls the handler first and then offlineSaveDelegate(whether the write failed).
 	/// </summary>
 	public void saveMyBaseMetaData (MyBaseMeta myBaseMeta, string accessToken, RESPONSE_HANDLER<ResponseData__> responseHandler, MyBaseMetaLocalOfflineDelegate offlineSaveDelegate) {
 
@@ -161,10 +161,10 @@ public class ApiUser : Api
 			}
 
 			sendResponse (responseData, callbackError, responseHandler);
-			// This runs even when callbackError is set, so false means "not saved offline", not
-			// "saved successfully".
+			// A failed write (the server could not be reached) is kept for the next save-game
+			// download, as an offline one is.
 			if(offlineSaveDelegate!=null){
-				offlineSaveDelegate(false);
+				offlineSaveDelegate(null != callbackError);
 			}
 		});
 	}

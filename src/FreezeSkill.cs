@@ -15,12 +15,10 @@ public class FreezeSkill : AffectingBricksSkill
 			Brick brick = brickAtCoords(coords);
 			// Core bricks are never frozen.
 			if (null != brick && !brick.brickMeta.core) {
-				// Renewing an existing ice returns at once, so the remaining target bricks get no
-				// ice on this cast.
 				if (brick.ice) {
 					brick.ice.duration = skillUpgradeLevelMeta.duration;
 					brick.ice.renew();
-					return;
+					continue;
 				} else {
 					GameObject iceObj = (GameObject)Instantiate(m_icePrefab);
 					iceObj.transform.parent = brick.transform;

@@ -104,10 +104,10 @@ public class HudSkillBar2 : MonoBehaviour
 	{
 		if (button.gameObject.activeSelf)
 		{
-			// The enabled flag from the feed is ignored here; a shown button is interactable
-			// exactly when power is at least its cost, e.g. power 150 against cost 160 locks it.
-			// Hidden buttons are left untouched.
-			button.isEnabled = (power >= button.powerCost);
+			// A shown button is interactable while the feed enables the buttons and power is at
+			// least its cost, e.g. power 150 against cost 160 locks it. Hidden buttons are left
+			// untouched.
+			button.isEnabled = enabled && (power >= button.powerCost);
 		}
 	}
 

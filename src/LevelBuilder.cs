@@ -186,9 +186,7 @@ public class LevelBuilder : MonoBehaviour {
 	
 	public Level buildLevelWithVictimUserMetaData(UserMeta userMeta, int paddleId = -1) {
 		LevelMeta levelMeta = (null != userMeta.baseLevelMeta) ? userMeta.baseLevelMeta : Session.sharedSession.defaultBaseMeta;
-		Level level = buildLevelWithMetaData(levelMeta, paddleId);
-		level.onlineVictimUserMeta = userMeta;
-		return level;
+		return buildLevelWithMetaData(levelMeta, paddleId, userMeta);
 	}
 	
 	/// <summary>
@@ -221,7 +219,7 @@ public class LevelBuilder : MonoBehaviour {
 	/// levelMeta must not be null; its fields are read for the name before buildBricksForLevelMeta
 	/// does its own null check.
 	/// </summary>
-	public Level buildLevelWithMetaData(LevelMeta levelMeta, int paddleId = -1) {
+	public Level buildLevelWithMetaData(LevelMeta levelMeta, int paddleId = -1, UserMeta onlineVictimUserMeta = null) {
 		
 		GameObject levelGo = new GameObject("Chapter: " + levelMeta.idChapter + " level: " + levelMeta.level + " name: " + levelMeta.name);
 		
@@ -255,6 +253,8 @@ public class LevelBuilder : MonoBehaviour {
 				}
 			}
 		}
+		// The victim is set before the bricks, whose setter counts the star maximum with it.
+		level.onlineVictimUserMeta = onlineVictimUserMeta;
 		level.bricks = bricks;
 		
 		

@@ -15,12 +15,10 @@ public class MagnetSkill : AffectingBricksSkill
 			Brick brick = brickAtCoords(coords);
 			// Unlike freezing, core bricks can be magnetised.
 			if (null != brick) {
-				// Renewing an existing magnet returns at once, so the remaining target bricks get
-				// no magnet on this cast.
 				if (brick.magnet) {
 					brick.magnet.duration = skillUpgradeLevelMeta.duration;
 					brick.magnet.renew();
-					return;
+					continue;
 				} else {
 					GameObject magnetObj = (GameObject)Instantiate(m_magnetPrefab);
 					magnetObj.transform.parent = brick.transform;

@@ -204,6 +204,9 @@ public class PopupChallengeFriends2 : Popup2, UITableViewNative.IDelegate
 					return;
 				}
 				
+				// Cleared on every reply, so the table can ask again after an empty or failed page.
+				m_isLoadingMoreFriends		= false;
+
 				if(null != loadedFriends && loadedFriends.Length > 0)
 				{
 					if(invitables)
@@ -216,9 +219,6 @@ public class PopupChallengeFriends2 : Popup2, UITableViewNative.IDelegate
 					}
 
 					m_tableView.reloadDataIfMust();
-					// An empty reply leaves the loading flag set, so no further pages are
-					// requested.
-					m_isLoadingMoreFriends	= false;
 					m_isHavingFriendsThatInstalledGame = true;
 					m_noFriendsModule.SetActive(false);
 

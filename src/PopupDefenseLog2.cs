@@ -134,12 +134,11 @@ public class PopupDefenseLog2 : Popup2, UITableViewNative.IDelegate
 						m_logsList.AddRange(loadedLogs);
 						
 						m_tableView.reloadDataIfMust();
-						
-						// The busy flag is cleared only when entries arrived; an empty or failed
-						// reply leaves it set, so no further pages are requested.
-						m_isLoadingMoreLogs = false;
 					}
 
+					// Cleared on every reply, so a later scroll can ask again after an empty or
+					// failed page.
+					m_isLoadingMoreLogs = false;
                     m_didTryLoadLogs = true;
 				}
 			);
@@ -212,6 +211,7 @@ public class PopupDefenseLog2 : Popup2, UITableViewNative.IDelegate
 	
 	public void tableView_didStartScroll(UITableViewNative tableView)
 	{
+		m_tableIsScrooling = true;
 	}
 	
 	/// <summary>
@@ -219,6 +219,7 @@ public class PopupDefenseLog2 : Popup2, UITableViewNative.IDelegate
 	/// </summary>
 	public void tableView_didEndScroll(UITableViewNative tableView)
 	{
+		m_tableIsScrooling = false;
 		m_mustLoadMoreLogs = true;
 	}
 }

@@ -166,7 +166,7 @@ public class PopupFinishBrickBuild2 : Popup2
 		else
 		{
 			m_infoDontHaveGoldNode.SetActive(false);
-			m_infoHaveGoldNode.SetActive(false);
+			m_infoHaveGoldNode.SetActive(true);
 		}
 
 		m_goldValue.text = string.Format("x {0}", Helper.formatNumber(necGold));

@@ -48,7 +48,7 @@ public class PopupLevelEditorBuildMode2 : Popup2
     {
         if ( null != sharedPopup )
         {
-            Destroy( sharedPopup );
+            Destroy( sharedPopup.gameObject );
 
             sharedPopup         = null;
         }

@@ -150,6 +150,8 @@ public class PopupRequestResources2 : Popup2, UITableViewNative.IDelegate
                 {
                     return;
                 }
+                // Cleared on every reply, so the table can ask again after an empty or failed page.
+                this.m_isLoadingMoreFriends = false;
                 if (loadedFriends != null && loadedFriends.Length > 0)
                 {
                     if (invitables)
@@ -161,9 +163,6 @@ public class PopupRequestResources2 : Popup2, UITableViewNative.IDelegate
                         this.m_friendsList.AddRange(loadedFriends);
                     }
                     this.m_tableView.reloadDataIfMust();
-                    // On an empty or failed page, m_isLoadingMoreFriends stays true, so no further
-                    // pages are ever requested.
-                    this.m_isLoadingMoreFriends = false;
                     this.m_isHavingFriendsThatInstalledGame = true;
                     this.m_noFriendsModule.SetActive(false);
                     this.loadFriendsMetaUserMeta(loadedFriends);

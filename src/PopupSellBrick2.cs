@@ -68,9 +68,8 @@ public class PopupSellBrick2 : Popup2
     }
 
     /// <summary>
-    /// Goes through every upgrade level up to the current one, but each pass overwrites the total.
-    /// The result is therefore sellBrickResourcesPercent percent of the current level's cost,
-    /// rounded up. For example, a cost of 300 at 40% gives 120.
+    /// Sums sellBrickResourcesPercent percent of every upgrade level's cost up to the current one,
+    /// each rounded up. For example, costs 100 and 300 at 40% give 40 + 120 = 160.
     /// </summary>
     private void computeResources(out float silver)
     {
@@ -78,7 +77,7 @@ public class PopupSellBrick2 : Popup2
         for (int level = 0; level <= m_brick.brickUpgradeLevelMeta.index; level++)
         {
             BrickUpgradeLevelMeta upgradeLevel = m_brick.brickMeta.upgradeLevels[level];
-            silver = Helper.roundUp(upgradeLevel.cost * Session.sharedSession.globalSettings.sellBrickResourcesPercent / 100.0f);
+            silver += Helper.roundUp(upgradeLevel.cost * Session.sharedSession.globalSettings.sellBrickResourcesPercent / 100.0f);
         }
     }
 

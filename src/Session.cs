@@ -1533,6 +1533,8 @@ public class Session : MonoBehaviour
                             Dictionary cachedDict = readJsonData(userDependentCacheName(kUserStatusMetaPendingCacheName));
                             cachedDict.markPushDone();
                             writeJsonData(userDependentCacheName(kUserStatusMetaPendingCacheName), cachedDict);
+                            // Those commits found this push running and were only cached: a next pass sends them.
+                            setInternalFlag(InternalFlag.CommitUserStatusMetaPending, true);
                         }
                         
                         NotificationCenter.defaultCenter.postNotification(kSessionDidSyncUserStatusNotification, this, responseData.error, null);
@@ -1616,6 +1618,10 @@ public class Session : MonoBehaviour
                         commitUserStatusMeta(donotCommitTotalUserStatus, true /*additive*/);
                     }
                 }
+            } else
+            {
+                // While lives remain the timer stays full, so it runs from when they run out.
+                m_userMeta.status.lifesTime = globalSettings.refillLifeTime;
             }
         }
     }

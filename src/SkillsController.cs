@@ -1,5 +1,6 @@
 using UnityEngine;
 
+[RequireComponent(typeof(BoxCollider2D))]
 public class SkillsController : HybridInput
 {
 	private Level m_level;

@@ -130,7 +130,7 @@ public class TrapBrick : Brick {
         for (int i = 0; i < m_trappedBallsList.Count; i++) {
             var trappedBall = m_trappedBallsList[i];
             if (trappedBall) {
-                UnityEngine.Object.Destroy(gameObject);
+                UnityEngine.Object.Destroy(trappedBall.gameObject);
             }
         }
         m_trappedBallsList.Clear();

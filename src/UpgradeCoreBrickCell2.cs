@@ -188,7 +188,7 @@ public class UpgradeCoreBrickCell2 : UITableViewCellNative {
 				}
 				
 				brickStatus.brickBuildTime -= deltaTime;
-				if (0f > brickStatus.brickBuildTime) {
+				if (0f >= brickStatus.brickBuildTime) {
 					// This brick is done with the upgrade process
 					brickStatus.brickBuildTime = 0f;
 					

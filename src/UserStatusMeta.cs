@@ -131,13 +131,11 @@ public class UserStatusMeta : ICommitable, ISerializable, IMergeable {
 	}
 	
 	public int matchesWon {
-		// Remember readonly.
-		get {return m_matchesWon;} set {}
+		get {return m_matchesWon;} set {m_matchesWon = value;}
 	}
 	
 	public int matchesLost {
-		// Remember readonly.
-		get {return m_matchesLost;} set {}
+		get {return m_matchesLost;} set {m_matchesLost = value;}
 	}
 	
 	public int trophyCount {

@@ -31,6 +31,7 @@ namespace GameServer
 		readonly JsonObject m_meta;
 		readonly State m_state;
 		readonly List<string> m_calls = new List<string>();
+		readonly HashSet<string> m_expiredTokens = new HashSet<string>();
 		HttpListener m_listener;
 
 		public Server(string stateFile, string metadataFile = null)
@@ -49,6 +50,9 @@ namespace GameServer
 		public IReadOnlyList<ResourceRequest> ResourceRequests { get { lock (m_state) return m_state.ResourceRequests.ToArray(); } }
 		/// <summary>The api path of every request answered, in order (e.g. "actions/user/get").</summary>
 		public IReadOnlyList<string> Calls { get { lock (m_state) return m_calls.ToArray(); } }
+
+		/// <summary>A test's own call: the token fails the authed endpoints until user/reftoken renews it.</summary>
+		public void ExpireToken(string token) { lock (m_state) m_expiredTokens.Add(token); }
 
 		public void Start(int port = 0)
 		{
@@ -165,15 +169,21 @@ namespace GameServer
 			if (api == "user/signup") return signup(post(q));
 			if (api == "user/reftoken")
 			{
-				// Tokens never expire: a known token is handed back; an unknown one gets no token.
+				// Tokens expire only by a test's call: an expired one is renewed, a known one handed back,
+				// an unknown one gets no token.
 				string token = q.GetValueOrDefault("token");
+				if (token != null && m_expiredTokens.Remove(token) && m_state.Tokens.Remove(token, out int owner))
+				{
+					return login(find(owner));
+				}
 				return token != null && m_state.Tokens.ContainsKey(token) ? new JsonObject { ["token"] = token } : error("Unknown token");
 			}
 			if (!ms_authed.Contains(api))
 			{
 				return null;
 			}
-			User u = m_state.Tokens.TryGetValue(q.GetValueOrDefault("token") ?? "", out int userId) ? find(userId) : null;
+			string userToken = q.GetValueOrDefault("token") ?? "";
+			User u = !m_expiredTokens.Contains(userToken) && m_state.Tokens.TryGetValue(userToken, out int userId) ? find(userId) : null;
 			if (u == null)
 			{
 				return new JsonObject { ["token"] = false };

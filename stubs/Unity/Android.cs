@@ -47,7 +47,11 @@ namespace UnityEngine
                     s_billingReceiver = args.Length > 0 ? args[0] as string : null;
                     break;
                 case "requestProductsInfo":
-                    Reply(new Dictionary<string, object> { { "products_info", new object[0] } });
+                    // Every product asked for ({"skus": [...]}) is in the store, at a local price.
+                    var products = new List<object>();
+                    foreach (var product in JsonDocument.Parse(args[0] as string).RootElement.GetProperty("skus").EnumerateArray())
+                        products.Add(new Dictionary<string, object> { { "sku", product.GetString() }, { "name", product.GetString() }, { "description", "" }, { "price", "0.99" } });
+                    Reply(new Dictionary<string, object> { { "products_info", products } });
                     break;
                 case "startPurchase":
                     var sku = args.Length > 0 ? args[0] as string : null;

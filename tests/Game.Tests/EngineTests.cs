@@ -319,7 +319,7 @@ public class EngineTests
 		iap.startPurchase("gold", true, (sku, cancel, e) => answers.Add(sku + ":" + cancel + ":" + (e == null)));
 		Assert.Empty(answers);
 		Frames(1);
-		Assert.Empty(products);
+		Assert.Equal("gold", Assert.Single(products).sku);
 		Assert.Equal(new[] { "gold:True:True" }, answers);
 
 		PlayerLoopHost.ApprovePurchase("gold");

@@ -1,0 +1,46 @@
+using System.Linq;
+using Xunit;
+
+// The account sync through the game's own Session and Api classes against the server stand-in.
+public class ServerJobTests
+{
+	static GameServer.User serverUser()
+	{
+		return GameWorld.Server.Users.First(u => u.Id == Session.sharedSession.user.id);
+	}
+
+	[Fact]
+	public void StatusDeltaIsPushedAndReadBackByTheNextStart()
+	{
+		GameWorld world = new GameWorld();
+		world.Boot();
+		double gold = serverUser().Status.Gold;
+		UserStatusMeta delta = new UserStatusMeta();
+		delta.gold = 25;
+		Session.sharedSession.commitUserStatusMeta(delta);
+		Assert.True(world.RunUntil(() => serverUser().Status.Gold == gold + 25), "set_status never reached the server");
+
+		int reads = GameWorld.Server.Calls.Count(c => c == "actions/user/get");
+		world.Restart();
+		Assert.True(world.RunUntil(() => world.MapAndMenuShown && GameWorld.Server.Calls.Count(c => c == "actions/user/get") > reads));
+		world.RunFrames(10);
+		Assert.Equal(gold + 25, Session.sharedSession.userStatus.gold);
+	}
+
+	[Fact]
+	public void ExpiredTokenIsRefreshedAndThePushRetried()
+	{
+		GameWorld world = new GameWorld();
+		world.Boot();
+		string oldToken = Session.sharedSession.accessToken;
+		GameWorld.Server.ExpireToken(oldToken);
+		double silver = serverUser().Status.Silver;
+		UserStatusMeta delta = new UserStatusMeta();
+		delta.silver = 7;
+		Session.sharedSession.commitUserStatusMeta(delta);
+
+		Assert.True(world.RunUntil(() => serverUser().Status.Silver == silver + 7), "the push was not retried with a new token");
+		Assert.Contains("user/reftoken", GameWorld.Server.Calls);
+		Assert.NotEqual(oldToken, Session.sharedSession.accessToken);
+	}
+}
