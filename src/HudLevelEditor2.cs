@@ -492,6 +492,10 @@ public class HudLevelEditor2 : MonoBehaviour
 			if (!m_upgradeBrickButtonTitleLabel.text.Equals("Upgrade"))
 				m_upgradeBrickButtonTitleLabel.text = "Upgrade";
 		}
+		// A build in progress can be finished at any level, the top one too; an upgrade needs a level
+		// above the current one (as the focusedBrick setter has it).
+		m_upgradeBrickButton.interactable = focusedBrick && ((focusedBrickBuildTime && m_focusedBrickBuildTime.isValid())
+			|| focusedBrick.brickUpgradeLevelMeta.index < (focusedBrick.brickMeta.upgradeLevels.Length - 1));
 
 		// The selected marker mirrors the sell button state, which focusedBrick sets whenever the
 		// focus changes.

@@ -1,0 +1,528 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using MiniJSON;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// The friends and attack jobs (J15-J19): challenge, an attack on a base settled with the server, the defense log
+/// and revenge, resource requests. Two players are two worlds (two devices) on the one server stand-in; a world
+/// restarted on its PlayerPrefs file is that player again. Friends come only from Facebook, whose stand-in has
+/// none, so a victim here is the server's random one, the attacker found in the defense log, or a player looked up
+/// by id (Session.requestUserMeta) and handed to the popup a friend's row opens. The physics' part of the attack
+/// level (a ball hitting the core, falling out) is played with messages and positions.
+public class FriendsJobTests
+{
+	// ---- the player's and the physics' part ----
+
+	static void press(UIButtonNative button)
+	{
+		button.button.onClick.Invoke();
+	}
+
+	static int myId
+	{
+		get { return Session.sharedSession.user.id; }
+	}
+
+	static GameServer.User serverUser(int id)
+	{
+		return GameWorld.Server.Users.Single(u => u.Id == id);
+	}
+
+	/// A new player on a new device, past the first levels' tutorials (as autocompleteTutorialIfMust ends them),
+	/// with silver (as a reward commits it).
+	static GameWorld newPlayer(float silver)
+	{
+		GameWorld world = new GameWorld();
+		world.Boot();
+		TutorialManager.sharedManager.endAllTutorials();
+		if (silver > 0)
+		{
+			addSilver(world, silver);
+		}
+		return world;
+	}
+
+	static void addSilver(GameWorld world, float silver)
+	{
+		int id = myId;
+		double expected = serverUser(id).Status.Silver + silver;
+		UserStatusMeta status = new UserStatusMeta();
+		status.silver = silver;
+		Session.sharedSession.commitUserStatusMeta(status, true);
+		awaitStatusSync(world, () => serverUser(id).Status.Silver == expected);
+	}
+
+	/// Runs until the server holds the status change and the client has taken its answer (the push is done, so
+	/// the next start of this device does not send it again).
+	static void awaitStatusSync(GameWorld world, Func<bool> serverHasIt)
+	{
+		bool synced = false;
+		object observer = new object();
+		NotificationCenter.defaultCenter.addObserver(observer, Session.kSessionDidSyncUserStatusNotification, n => synced = true);
+		Assert.True(world.RunUntil(() => serverHasIt() ? synced : (synced = false)));
+		NotificationCenter.defaultCenter.removeObserver(observer);
+	}
+
+	/// The player's base uploaded as the editor saves it, with the given layout (null: the default one).
+	static void saveBase(GameWorld world, LevelMeta.BrickMappingNode[,] layout = null)
+	{
+		if (null != layout)
+		{
+			Session.sharedSession.myBaseMeta.applyEdit(layout);
+		}
+		bool saved = false;
+		Session.sharedSession.saveMyBaseMetaData((session, error) => saved = null == error);
+		Assert.True(world.RunUntil(() => saved));
+	}
+
+	/// The player again: the app started a second time on the world's device.
+	static void comeBack(GameWorld world)
+	{
+		world.Restart();
+		Assert.True(world.RunUntil(() => world.MapAndMenuShown));
+	}
+
+	static UserMeta lookUp(GameWorld world, int id)
+	{
+		UserMeta found = null;
+		Session.sharedSession.requestUserMeta(id, (session, userMeta, error) => found = userMeta);
+		Assert.True(world.RunUntil(() => null != found));
+		return found;
+	}
+
+	/// From the menu: Play leaves it for the map, whose HUD's base button opens the base editor.
+	static HudLevelEditor2 openBase(GameWorld world)
+	{
+		world.RunFrames(1);
+		press(GameWorld.Field<UIButtonNative>(MainMenu2.sharedMenu, "m_playButton"));
+		Assert.True(world.RunUntil(() => !MainMenu2.sharedMenu && HudMap2.sharedHudMap && HudMap2.sharedHudMap.gameObject.activeInHierarchy));
+		world.RunFrames(1);
+		GameWorld.Field<Button>(HudMap2.sharedHudMap, "m_myBaseButton").onClick.Invoke();
+		Assert.True(world.RunUntil(() => HudLevelEditor2.sharedHudLevelEditor && LevelEditor.sharedLevelEditor));
+		world.RunFrames(1);
+		return HudLevelEditor2.sharedHudLevelEditor;
+	}
+
+	/// The challenge popup's random opponent, shown in the attack confirmation.
+	static PopupChallengeFriendsAttackConfirm2 challengeRandomOpponent(GameWorld world)
+	{
+		Assert.True(world.RunUntil(() => PopupChallengeFriends2.sharedPopup));
+		world.RunFrames(1);
+		press(GameWorld.Field<UIButtonNative>(PopupChallengeFriends2.sharedPopup, "m_randomChallengeButton"));
+		Assert.True(world.RunUntil(() => PopupChallengeFriendsAttackConfirm2.sharedPopup));
+		return PopupChallengeFriendsAttackConfirm2.sharedPopup;
+	}
+
+	static Vector2 toScreen(Vector2 world)
+	{
+		Camera camera = Camera.main;
+		float pixelsPerUnit = Screen.height / (2 * camera.orthographicSize);
+		return new Vector2(Screen.width / 2f + (world.x - camera.transform.position.x) * pixelsPerUnit,
+			Screen.height / 2f + (world.y - camera.transform.position.y) * pixelsPerUnit);
+	}
+
+	static void collide(Component body, Component other)
+	{
+		body.SendMessage("OnCollisionEnter2D", new Collision2D {
+			collider = other.GetComponent<Collider2D>(),
+			contacts = new[] { new ContactPoint2D { point = other.transform.position } } });
+	}
+
+	/// From the open confirmation: Attack, one ball bought in the ball popup, Play; in the level built on the
+	/// victim's base the ball is chosen and launched, then the core falls (won) or the ball falls out (lost).
+	/// Returns the silver the balls cost.
+	static float attack(GameWorld world, bool win)
+	{
+		PopupChallengeFriendsAttackConfirm2 confirm = PopupChallengeFriendsAttackConfirm2.sharedPopup;
+		world.RunFrames(1);
+		press(GameWorld.Field<UIButtonNative>(confirm, "m_attackButton"));
+		Assert.True(world.RunUntil(() => !confirm && PopupAddBalls2.sharedPopup));
+		world.RunFrames(1);
+		PopupAddBalls2 balls = PopupAddBalls2.sharedPopup;
+		AddBallCell2 cell = balls.GetComponentInChildren<AddBallCell2>();
+		GameWorld.Field<Button>(cell, "m_addButton").onClick.Invoke();
+		float cost = cell.totalSilverCost;
+		float silver = Session.sharedSession.userStatus.silver;
+		press(GameWorld.Field<UIButtonNative>(balls, "m_playButton"));
+		Assert.Equal(silver - cost, Session.sharedSession.userStatus.silver);
+
+		Assert.True(world.RunUntil(() => Level.currentLevel && Hud2.sharedHud && !PopupAddBalls2.sharedPopup, 300));
+		world.RunFrames(2);
+		Level level = Level.currentLevel;
+		Hud2.sharedHud.ballSelector.GetComponentsInChildren<Button>().Single().onClick.Invoke();
+		world.RunFrames(1);
+		Ball ball = level.aliveBalls.Single();
+		Vector2 paddleArea = toScreen(new Vector2(0f, -5.5f));
+		PlayerLoopHost.SetPointer(true, paddleArea);
+		world.RunFrames(1);
+		PlayerLoopHost.SetPointer(false, paddleArea);
+		world.RunFrames(1);
+		if (win)
+		{
+			for (int i = 0; i < 100 && !level.coreBrick.isDestroyed; i++)
+			{
+				collide(ball, level.coreBrick);
+				collide(ball, level.paddle.paddleBody);
+			}
+			Assert.True(world.RunUntil(() => PopupGameOverVictory2.sharedPopup, 120));
+		}
+		else
+		{
+			ball.transform.position = new Vector3(0f, -12f, 0f);
+			Assert.True(world.RunUntil(() => PopupGameOverFail2.sharedPopup, 120));
+		}
+		world.RunFrames(1);
+		return cost;
+	}
+
+	static GameServer.DefenseLog awaitDefenseLog(GameWorld world, int victimId, int attackerId)
+	{
+		Assert.True(world.RunUntil(() => GameWorld.Server.DefenseLogs.Any(l => l.VictimId == victimId && l.AttackerId == attackerId)));
+		return GameWorld.Server.DefenseLogs.Single(l => l.VictimId == victimId && l.AttackerId == attackerId);
+	}
+
+	static GameServer.ResourceRequest request(int fromId, int toId)
+	{
+		return GameWorld.Server.ResourceRequests.Single(r => r.FromId == fromId && r.ToId == toId);
+	}
+
+	// ---- the jobs ----
+
+	[Fact]
+	public void AChallengeFromTheMenuWinsAgainstARandomOpponentAndReachesItsDefenseLog()
+	{
+		saveBase(newPlayer(0));
+		GameWorld attacker = newPlayer(20);
+		int attackerId = myId;
+
+		// The menu's Challenge; the challenge popup's random opponent (a player with a base) in the confirmation.
+		attacker.RunFrames(1);
+		press(GameWorld.Field<UIButtonNative>(MainMenu2.sharedMenu, "m_challengeButton"));
+		PopupChallengeFriendsAttackConfirm2 confirm = challengeRandomOpponent(attacker);
+		UserMeta victim = confirm.userMeta;
+		Assert.NotEqual(attackerId, victim.id);
+		Assert.NotNull(serverUser(victim.id).Base);
+		Assert.Equal(victim.fullName, confirm.opponentName.text);
+
+		float cost = attack(attacker, true);
+		Assert.Same(victim, Level.currentLevel.onlineVictimUserMeta);
+		Assert.False(MainMenu2.sharedMenu);
+		Assert.False(Map.sharedMap);
+
+		// save_multiplayer_game settles the raid: the victim's log, the attacker's won match and silver.
+		GameServer.DefenseLog log = awaitDefenseLog(attacker, victim.id, attackerId);
+		Assert.True(log.Win);
+		Assert.False(log.Read);
+		Assert.True(attacker.RunUntil(() => serverUser(attackerId).Status.MatchesWon == 1
+			&& serverUser(attackerId).Status.Silver == 20 - cost + log.SilverWon + log.SilverSteal));
+
+		// Back leaves the raid for the attacker's own base.
+		attacker.RunFrames(1);
+		press(GameWorld.Field<UIButtonNative>(PopupGameOverVictory2.sharedPopup, "m_backButton"));
+		Assert.True(attacker.RunUntil(() => !Level.currentLevel && LevelEditor.sharedLevelEditor && !PopupGameOverVictory2.sharedPopup));
+	}
+
+	[Fact]
+	public void AChallengeFromTheBaseIsLostAndReachesTheVictimsDefenseLog()
+	{
+		saveBase(newPlayer(100));
+		GameWorld attacker = newPlayer(20);
+		int attackerId = myId;
+		int lives = Session.sharedSession.userStatus.lifesNum;
+
+		// The base editor's challenge button.
+		GameWorld.Field<Button>(openBase(attacker), "m_challengeFriendsButton").onClick.Invoke();
+		UserMeta victim = challengeRandomOpponent(attacker).userMeta;
+		double victimSilver = serverUser(victim.id).Status.Silver;
+		attack(attacker, false);
+
+		// A lost raid: the victim's log says so, the attacker's match is lost with a life, the victim keeps its silver.
+		GameServer.DefenseLog log = awaitDefenseLog(attacker, victim.id, attackerId);
+		Assert.False(log.Win);
+		Assert.True(attacker.RunUntil(() => serverUser(attackerId).Status.MatchesLost == 1 && serverUser(attackerId).Status.LifesNum == lives - 1));
+		Assert.Equal(victimSilver, serverUser(victim.id).Status.Silver);
+	}
+
+	[Fact]
+	public void TheDefenseLogShowsTheUnreadRaidAndItsRevengeAttacksTheAttacker()
+	{
+		GameWorld victimWorld = newPlayer(50);
+		int victimId = myId;
+		saveBase(victimWorld);
+		GameWorld attacker = newPlayer(20);
+		int attackerId = myId;
+		string attackerName = Session.sharedSession.user.fullName;
+		PopupChallengeFriendsAttackConfirm2.openSharedPopup(lookUp(attacker, victimId));
+		attack(attacker, true);
+		GameServer.DefenseLog log = awaitDefenseLog(attacker, victimId, attackerId);
+		Assert.Equal(5, log.SilverSteal);
+
+		// The victim's next start: the unread count on the base's badge.
+		comeBack(victimWorld);
+		Assert.True(victimWorld.RunUntil(() => Session.sharedSession.unreadDefenseLogCount == 1));
+		HudLevelEditor2 hud = openBase(victimWorld);
+		Text badge = GameWorld.Field<Text>(hud, "m_defenseLogNotificationLabel");
+		Assert.Equal("1", badge.text);
+		Assert.True(badge.transform.parent.gameObject.activeSelf);
+
+		// The log: the raid read, a revenge row for the attacker showing the silver stolen.
+		GameWorld.Field<Button>(hud, "m_defenseLogButton").onClick.Invoke();
+		PopupDefenseLog2 popup = PopupDefenseLog2.sharedPopup;
+		victimWorld.RunFrames(1);
+		Assert.Equal(0, Session.sharedSession.unreadDefenseLogCount);
+		UITableViewNative table = GameWorld.Field<UITableViewNative>(popup, "m_tableView");
+		Assert.True(victimWorld.RunUntil(() => table.visibleCells.Length == 1));
+		DefenseLogCell2 cell = (DefenseLogCell2)table.visibleCells.Single();
+		Assert.Equal("revenge_cell", cell.reuseIdentifier);
+		Assert.Equal(attackerName, GameWorld.Field<Text>(cell, "m_friendNameLabel").text);
+		Assert.Equal("-5", GameWorld.Field<Text>(cell, "m_silverLabel").text);
+		Assert.True(GameWorld.Server.DefenseLogs.Single(l => l.Id == log.Id).Read);
+
+		// Revenge: the confirmation for the attacker, and the raid on its base.
+		victimWorld.RunFrames(1);
+		GameWorld.Field<Button>(cell, "m_attackButton").onClick.Invoke();
+		Assert.Equal(attackerId, PopupChallengeFriendsAttackConfirm2.sharedPopup.userMeta.id);
+		attack(victimWorld, true);
+		Assert.False(PopupDefenseLog2.sharedPopup);
+		Assert.True(awaitDefenseLog(victimWorld, attackerId, victimId).Win);
+	}
+
+	/// The friend's row of PopupRequestResources2 opens the amount popup with the friend's game user; the list
+	/// comes only from Facebook (not signed in here: its connect module), so the friend is made as ApiSocial makes
+	/// one from a friends page and given the game user looked up by id.
+	static void askForSilver(GameWorld asker, int friendId, float slider)
+	{
+		GameWorld.Field<Button>(openBase(asker), "m_requestResourcesButton").onClick.Invoke();
+		PopupRequestResources2 list = PopupRequestResources2.sharedPopup;
+		asker.RunFrames(1);
+		Assert.True(GameWorld.Field<GameObject>(list, "m_connectModule").activeSelf);
+		press(GameWorld.Field<UIButtonNative>(list, "m_backButton"));
+		Assert.True(asker.RunUntil(() => !PopupRequestResources2.sharedPopup));
+
+		UserMeta user = lookUp(asker, friendId);
+		FriendMeta friend = new FriendMeta();
+		typeof(FriendMeta).GetMethod("initWithFacebookApiParams", BindingFlags.Instance | BindingFlags.NonPublic)
+			.Invoke(friend, new object[] { "fb" + friendId, user.fullName, null, false });
+		friend.userMeta = user;
+		PopupRequestResourcesNum2 popup = PopupRequestResourcesNum2.openSharedPopup(friend, null);
+		asker.RunFrames(1);
+		// A quarter of the friend's share (10% of 1000 silver) at first; the slider sets the amount.
+		Text amount = GameWorld.Field<Text>(popup, "m_resourcesNumLabel");
+		Assert.Equal("25", amount.text);
+		GameWorld.Field<Slider>(popup, "m_slider").value = slider;
+		Assert.Equal((slider * 100).ToString(), amount.text);
+		press(GameWorld.Field<UIButtonNative>(popup, "m_requestButton"));
+		Assert.True(asker.RunUntil(() => !PopupRequestResourcesNum2.sharedPopup));
+	}
+
+	/// The friend's next start: the request arrives (getResourcesRequest), the base's badge counts it and its
+	/// request button opens it.
+	static PopupRequestResourcesAccept2 openIncomingRequest(GameWorld friend, string askerName, string amount)
+	{
+		comeBack(friend);
+		Assert.True(friend.RunUntil(() => Session.sharedSession.incommingResourcesRequests.Length == 1));
+		HudLevelEditor2 hud = openBase(friend);
+		Assert.Equal("1", GameWorld.Field<Text>(hud, "m_requestResourcesNotificationLabel").text);
+		GameWorld.Field<Button>(hud, "m_requestResourcesButton").onClick.Invoke();
+		PopupRequestResourcesAccept2 popup = PopupRequestResourcesAccept2.sharedPopup;
+		friend.RunFrames(1);
+		Assert.Equal(askerName, GameWorld.Field<Text>(popup, "m_friendName").text);
+		Assert.Equal(amount, GameWorld.Field<Text>(popup, "m_resourcesNumLabel").text);
+		return popup;
+	}
+
+	/// The asker's next start: the answer arrives (getResourcesRequestAnswer) and the request button opens it.
+	static PopupRequestResourcesAnswer2 openAnswer(GameWorld asker, string subtitle, string action)
+	{
+		comeBack(asker);
+		Assert.True(asker.RunUntil(() => Session.sharedSession.answerResourcesRequests.Length == 1));
+		GameWorld.Field<Button>(openBase(asker), "m_requestResourcesButton").onClick.Invoke();
+		PopupRequestResourcesAnswer2 popup = PopupRequestResourcesAnswer2.sharedPopup;
+		asker.RunFrames(1);
+		Assert.Equal(subtitle, GameWorld.Field<Text>(popup, "m_subtitleLabel").text);
+		Assert.Equal(action, GameWorld.Field<UIButtonNative>(popup, "m_actionButton").title);
+		return popup;
+	}
+
+	[Fact]
+	public void ARequestForSilverIsAskedAcceptedAndCollected()
+	{
+		GameWorld friend = newPlayer(1000);
+		int friendId = myId;
+		GameWorld asker = newPlayer(0);
+		int askerId = myId;
+		string askerName = Session.sharedSession.user.fullName;
+		askForSilver(asker, friendId, 0.5f);
+		Assert.Equal(50, request(askerId, friendId).Count);
+		Assert.Equal(0, request(askerId, friendId).Status);
+
+		PopupRequestResourcesAccept2 accept = openIncomingRequest(friend, askerName, "50");
+		press(GameWorld.Field<UIButtonNative>(accept, "m_acceptButton"));
+		awaitStatusSync(friend, () => !PopupRequestResourcesAccept2.sharedPopup && request(askerId, friendId).Status == 1
+			&& serverUser(friendId).Status.Silver == 950);
+		Assert.Empty(Session.sharedSession.incommingResourcesRequests);
+
+		PopupRequestResourcesAnswer2 answer = openAnswer(asker, "sent you some silver", "claim");
+		press(GameWorld.Field<UIButtonNative>(answer, "m_actionButton"));
+		awaitStatusSync(asker, () => !PopupRequestResourcesAnswer2.sharedPopup && request(askerId, friendId).Status == 3
+			&& serverUser(askerId).Status.Silver == 50);
+		Assert.Empty(Session.sharedSession.answerResourcesRequests);
+	}
+
+	[Fact]
+	public void ADeclinedRequestIsClosedWithoutSilver()
+	{
+		GameWorld friend = newPlayer(1000);
+		int friendId = myId;
+		GameWorld asker = newPlayer(0);
+		int askerId = myId;
+		string askerName = Session.sharedSession.user.fullName;
+		askForSilver(asker, friendId, 1f);
+
+		PopupRequestResourcesAccept2 accept = openIncomingRequest(friend, askerName, "100");
+		press(GameWorld.Field<UIButtonNative>(accept, "m_declineButton"));
+		Assert.True(friend.RunUntil(() => !PopupRequestResourcesAccept2.sharedPopup && request(askerId, friendId).Status == 2));
+
+		PopupRequestResourcesAnswer2 answer = openAnswer(asker, "declined silver request", "close");
+		press(GameWorld.Field<UIButtonNative>(answer, "m_actionButton"));
+		Assert.True(asker.RunUntil(() => !PopupRequestResourcesAnswer2.sharedPopup && request(askerId, friendId).Status == 3));
+		asker.RunFrames(30);
+		Assert.Equal(0, serverUser(askerId).Status.Silver);
+		Assert.Equal(1000, serverUser(friendId).Status.Silver);
+	}
+
+	// ---- the rules ----
+
+	static UserMeta victimFromJson(string text)
+	{
+		UserMeta userMeta = new UserMeta();
+		userMeta.deserialize((Dictionary<string, object>)Json.Deserialize(text.Replace('\'', '"')));
+		return userMeta;
+	}
+
+	static float minimumWin(UserMeta victim)
+	{
+		float silver;
+		Session.sharedSession.computeMinimumWinsForVictimUserMeta(victim, out silver);
+		return silver;
+	}
+
+	static float minimumSteal(UserMeta victim)
+	{
+		float silver;
+		Session.sharedSession.computeMinimumStealsForVictimUserMeta(victim, out silver);
+		return silver;
+	}
+
+	[Fact]
+	public void TheMinimumWinIsTheBasesRewardsAndTheStealTheVictimsShareOfSilver()
+	{
+		// A base of brick 1 at levels 1 and 2 (reward 1, 2), one past its last level (read as level 1), an unknown
+		// brick and the core; 10% of 1005 silver rounds up to 101.
+		GameWorld victimWorld = newPlayer(1005);
+		int victimId = myId;
+		LevelMeta.BrickMappingNode[,] layout = Session.sharedSession.myBaseMeta.editableLevelMeta.bricksMapping;
+		layout[0, 0] = new LevelMeta.BrickMappingNode(1, 0);
+		layout[0, 1] = new LevelMeta.BrickMappingNode(1, 1);
+		layout[0, 2] = new LevelMeta.BrickMappingNode(1, 8);
+		layout[0, 3] = new LevelMeta.BrickMappingNode(99, 0);
+		saveBase(victimWorld, layout);
+
+		GameWorld attacker = newPlayer(20);
+		int attackerId = myId;
+		UserMeta victim = lookUp(attacker, victimId);
+		Assert.Equal(4, minimumWin(victim));
+		Assert.Equal(101, minimumSteal(victim));
+
+		// Without status nothing can be stolen; a Facebook friend without a game status (FriendMeta's shared
+		// NULL status) wins nothing; without a base the default one (a core only) counts.
+		const string pos = "'pos': {'1': {'1': '1_1', '2': '1_2'}, '3': {'4': '2_1'}}";
+		Assert.Equal(0, minimumSteal(victimFromJson("{'id': 7, 'level': {" + pos + "}}")));
+		Assert.Equal(3, minimumWin(victimFromJson("{'id': 7, 'level': {" + pos + "}}")));
+		UserMeta friend = victimFromJson("{'id': 7, 'level': {" + pos + "}}");
+		friend.userStatus_set_NULL_ifPossible();
+		Assert.Equal(0, minimumWin(friend));
+		Assert.Equal(0, minimumWin(victimFromJson("{'id': 7, 'status': {'silver': 10}}")));
+		Assert.Equal(1, minimumSteal(victimFromJson("{'id': 7, 'status': {'silver': 10}}")));
+
+		// The confirmation shows both; a won raid takes the steal from the victim to the attacker, with the silver
+		// collected in the level.
+		PopupChallengeFriendsAttackConfirm2.openSharedPopup(victim);
+		Assert.Equal("105", PopupChallengeFriendsAttackConfirm2.sharedPopup.silverLabel.text);
+		float cost = attack(attacker, true);
+		float collected = Level.currentLevel.totalSilver;
+		Assert.Equal((101 + collected).ToString(), GameWorld.Field<Text>(PopupGameOverVictory2.sharedPopup, "m_silverLabel").text);
+		GameServer.DefenseLog log = awaitDefenseLog(attacker, victimId, attackerId);
+		Assert.Equal(101, log.SilverSteal);
+		Assert.Equal(collected, log.SilverWon);
+		Assert.Equal(904, serverUser(victimId).Status.Silver);
+		Assert.True(attacker.RunUntil(() => serverUser(attackerId).Status.Silver == 20 - cost + collected + 101));
+	}
+
+	[Fact]
+	public void TheDefenseLogPagesFiftyAtATimeWaitsForTheEndOfAScrollAndAsksAgainAfterAnEmptyPage()
+	{
+		GameWorld victimWorld = newPlayer(0);
+		int victimId = myId;
+
+		// 51 raids settled as the game-over popups settle them, every other one won.
+		GameWorld attacker = newPlayer(0);
+		UserMeta victim = lookUp(attacker, victimId);
+		int settled = 0;
+		for (int i = 0; i < 51; i++)
+		{
+			Session.sharedSession.saveMultiplayerGame(victim, i % 2 == 0, 0, 0, 10, (session, error) => settled++);
+		}
+		Assert.True(attacker.RunUntil(() => settled == 51));
+
+		comeBack(victimWorld);
+		Assert.True(victimWorld.RunUntil(() => Session.sharedSession.unreadDefenseLogCount == 51));
+		HudLevelEditor2 hud = openBase(victimWorld);
+		Assert.Equal("51", GameWorld.Field<Text>(hud, "m_defenseLogNotificationLabel").text);
+		GameWorld.Field<Button>(hud, "m_defenseLogButton").onClick.Invoke();
+		PopupDefenseLog2 popup = PopupDefenseLog2.sharedPopup;
+		List<MultiplayerGameLogMeta> logs = GameWorld.Field<List<MultiplayerGameLogMeta>>(popup, "m_logsList");
+		Func<int> pageRequests = () => GameWorld.Server.Calls.Count(c => c == "actions/users/defense_log");
+		Func<int> read = () => GameWorld.Server.DefenseLogs.Count(l => l.VictimId == victimId && l.Read);
+		int requests = pageRequests();
+
+		// The first page: 50, newest first.
+		Assert.True(victimWorld.RunUntil(() => logs.Count == 50));
+		Assert.Equal(requests + 1, pageRequests());
+		Assert.Equal(50, read());
+		Assert.Equal(logs.Select(l => l.id).OrderByDescending(id => id), logs.Select(l => l.id));
+		UITableViewNative table = GameWorld.Field<UITableViewNative>(popup, "m_tableView");
+
+		// A drag down the list past row 25: no page while the finger moves, the next one when it lets go.
+		RectTransform content = GameWorld.Field<RectTransform>(table, "m_contentRectTransform");
+		table.OnBeginDrag(null);
+		for (int i = 0; i < 30; i++)
+		{
+			content.anchoredPosition += new Vector2(0f, 100f);
+			victimWorld.RunFrames(1);
+		}
+		DefenseLogCell2[] rows = table.visibleCells.Cast<DefenseLogCell2>().ToArray();
+		Assert.Contains(rows, c => logs.IndexOf(c.logMeta) > 25);
+		// A won raid is a revenge row, a defended one a win row.
+		Assert.All(rows, c => Assert.Equal(c.logMeta.win ? "revenge_cell" : "win_cell", c.reuseIdentifier));
+		Assert.Equal(2, rows.Select(c => c.reuseIdentifier).Distinct().Count());
+		Assert.False(victimWorld.RunUntil(() => pageRequests() > requests + 1, 30));
+		table.OnEndDrag(null);
+		Assert.True(victimWorld.RunUntil(() => logs.Count == 51));
+		Assert.Equal(51, read());
+
+		// Past the end the page is empty; a later scroll asks again (a raid may have come in since).
+		table.OnBeginDrag(null);
+		table.OnEndDrag(null);
+		Assert.True(victimWorld.RunUntil(() => pageRequests() == requests + 3));
+		victimWorld.RunUntil(() => !GameWorld.Field<bool>(popup, "m_isLoadingMoreLogs"), 60);
+		table.OnBeginDrag(null);
+		table.OnEndDrag(null);
+		Assert.True(victimWorld.RunUntil(() => pageRequests() == requests + 4));
+		Assert.Equal(51, logs.Count);
+	}
+}
