@@ -1618,10 +1618,6 @@ public class Session : MonoBehaviour
                         commitUserStatusMeta(donotCommitTotalUserStatus, true /*additive*/);
                     }
                 }
-            } else
-            {
-                // While lives remain the timer stays full, so it runs from when they run out.
-                m_userMeta.status.lifesTime = globalSettings.refillLifeTime;
             }
         }
     }

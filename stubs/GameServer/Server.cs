@@ -409,10 +409,11 @@ namespace GameServer
 			if (parts.Contains("status"))
 			{
 				Status s = u.Status;
-				// lifes_time: seconds until the client refills the lives, counted from when they ran out.
+				// lifes_time: seconds until the client refills the lives, counted from when they ran out; the
+				// whole refill time while lives remain (the client counts it down from its last life lost).
 				double refill = number(m_meta["general"].AsObject(), "refill_life_time");
 				o["status"] = new JsonObject {
-					["lifes_num"] = s.LifesNum, ["lifes_time"] = s.LifesNum > 0 ? 0 : Math.Max(0, refill - (now() - s.LifesOutSince)),
+					["lifes_num"] = s.LifesNum, ["lifes_time"] = s.LifesNum > 0 ? refill : Math.Max(0, refill - (now() - s.LifesOutSince)),
 					["matches_won"] = s.MatchesWon, ["matches_lost"] = s.MatchesLost, ["trophy_count"] = s.TrophyCount,
 					["xp"] = s.Xp, ["gold"] = s.Gold, ["silver"] = s.Silver };
 			}
