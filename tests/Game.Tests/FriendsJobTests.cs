@@ -519,7 +519,7 @@ public class FriendsJobTests
 		table.OnBeginDrag(null);
 		table.OnEndDrag(null);
 		Assert.True(victimWorld.RunUntil(() => pageRequests() == requests + 3));
-		victimWorld.RunUntil(() => !GameWorld.Field<bool>(popup, "m_isLoadingMoreLogs"), 60);
+		victimWorld.RunUntil(() => !GameWorld.Field<bool>(popup, "m_isLoadingMoreLogs"));
 		table.OnBeginDrag(null);
 		table.OnEndDrag(null);
 		Assert.True(victimWorld.RunUntil(() => pageRequests() == requests + 4));
