@@ -59,10 +59,11 @@ public class HudBallSelector2 : MonoBehaviour
 
 	private void select(Level.BallSetNode node)
 	{
+		// With none left the level only shows the video, so the choice stays open (even if its reward
+		// arrives during the call).
+		bool placesBall = node.numberOfBalls > 0 || m_hasInfiniteBalls;
 		m_onSelect(node.ballMeta);
-
-		// With none left the level only shows the video, so the choice stays open.
-		if (node.numberOfBalls > 0 || m_hasInfiniteBalls)
+		if (placesBall)
 		{
 			close();
 		}
