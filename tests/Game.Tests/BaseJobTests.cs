@@ -23,7 +23,7 @@ public class BaseJobTests
 		// first empty cell, top left.
 		PickBrickInBuildMode(world);
 		Assert.Equal(1, editor.bricks[0, 0].brickMeta.id);
-		Assert.True(world.RunUntil(() => null != ServerBase().editableLevelMeta.bricksMapping[0, 0] && Me.Status.Silver == 5));
+		Assert.True(world.RunUntil(() => null != ServerBase().editableLevelMeta.bricksMapping[0, 0] && GameWorld.Me.Status.Silver == 5));
 		Assert.False(PopupLevelEditorBuildMode2.sharedPopup);
 
 		// 5 silver left: the shortfall of 5 is paid with roundUp(5 / 10) = 1 gold, the silver goes to 0.
@@ -33,7 +33,7 @@ public class BaseJobTests
 		Assert.Equal("x 1", GameWorld.Field<Text>(popup, "m_goldValue").text);
 		Press(GameWorld.Field<UIButtonNative>(popup, "m_buyButton"));
 		Assert.Equal(1, editor.bricks[0, 1].brickMeta.id);
-		Assert.True(world.RunUntil(() => null != ServerBase().editableLevelMeta.bricksMapping[0, 1] && Me.Status.Gold == 4 && Me.Status.Silver == 0));
+		Assert.True(world.RunUntil(() => null != ServerBase().editableLevelMeta.bricksMapping[0, 1] && GameWorld.Me.Status.Gold == 4 && GameWorld.Me.Status.Silver == 0));
 		Assert.Contains("actions/user/update_level", GameWorld.Server.Calls);
 
 		// Leaving the editor (as an attack does) takes an open build-mode popup with it.
@@ -90,7 +90,7 @@ public class BaseJobTests
 
 		// Level 2 of the brick (index 1) costs 20 silver and builds for 10 seconds.
 		Assert.Equal(1, brick.brickUpgradeLevelMeta.index);
-		Assert.True(world.RunUntil(() => Me.Status.Silver == 30 && 1 == ServerBase().editableLevelMeta.bricksMapping[0, 0].usedBrickUpgradeLevelIndex));
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Silver == 30 && 1 == ServerBase().editableLevelMeta.bricksMapping[0, 0].usedBrickUpgradeLevelIndex));
 		Assert.Equal(10f, ServerBase().brickBuildTime[0, 0], 0);
 		Assert.True(world.RunUntil(() => !PopupConfirmUpgrade2.sharedPopup));
 		Assert.Empty(PlayerLoopHost.Exceptions);
@@ -118,7 +118,7 @@ public class BaseJobTests
 		Press(GameWorld.Field<Button>(popup, "m_upgradeButton"));
 
 		Assert.False(buildTime.isValid());
-		Assert.True(world.RunUntil(() => Me.Status.Gold == 5 && 0f == ServerBase().brickBuildTime[0, 0]));
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Gold == 5 && 0f == ServerBase().brickBuildTime[0, 0]));
 		Assert.Equal(1, ServerBase().editableLevelMeta.bricksMapping[0, 0].usedBrickUpgradeLevelIndex);
 		Assert.Empty(PlayerLoopHost.Exceptions);
 	}
@@ -141,7 +141,7 @@ public class BaseJobTests
 		world.RunFrames(1);
 		Assert.False(brick);
 		Assert.Null(editor.bricks[0, 0]);
-		Assert.True(world.RunUntil(() => Me.Status.Silver == 8 && null == ServerBase().editableLevelMeta.bricksMapping[0, 0]));
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Silver == 8 && null == ServerBase().editableLevelMeta.bricksMapping[0, 0]));
 		Assert.NotNull(ServerBase().editableLevelMeta.bricksMapping[1, 3]);
 		Assert.Empty(PlayerLoopHost.Exceptions);
 	}
@@ -165,7 +165,7 @@ public class BaseJobTests
 		Press(GameWorld.Field<UIButtonNative>(PopupConfirmUpgrade2.sharedPopup, "m_confirmButton"));
 
 		Assert.Equal(1, Session.sharedSession.saveGame.paddleData(1).upgradeLevelIndex);
-		Assert.True(world.RunUntil(() => Me.Status.Silver == 10 && null != Me.SaveData && 1 == ServerSaveGame().paddleData(1).upgradeLevelIndex));
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Silver == 10 && null != GameWorld.Me.SaveData && 1 == ServerSaveGame().paddleData(1).upgradeLevelIndex));
 		Assert.Contains("actions/user/update_data", GameWorld.Server.Calls);
 		// The cell now shows the paddle at its top level.
 		Assert.True(world.RunUntil(() => GameWorld.Field<Text>(paddleCell, "m_maxUpgradedLabel").gameObject.activeSelf));
@@ -233,7 +233,7 @@ public class BaseJobTests
 		UpgradableHelper.upgrade(paddle, 0);
 		Assert.Equal((-1, 1), (paddle.level, session.saveGame.paddleData(1).upgradeLevelIndex));
 		Assert.True(session.saveGame.isDirty);
-		Assert.True(world.RunUntil(() => Me.Status.Silver == 0));
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Silver == 0));
 	}
 
 	[Fact]
@@ -260,7 +260,7 @@ public class BaseJobTests
 		Assert.Equal("x 3", GameWorld.Field<Text>(PopupNotEnoughSilverToUpgrade2.sharedPopup, "m_goldValue").text);
 		Press(GameWorld.Field<UIButtonNative>(PopupNotEnoughSilverToUpgrade2.sharedPopup, "m_buyButton"));
 		Assert.Equal(1, Session.sharedSession.saveGame.paddleData(1).upgradeLevelIndex);
-		Assert.True(world.RunUntil(() => Me.Status.Gold == 97));
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Gold == 97));
 		Press(GameWorld.Field<UIButtonNative>(PopupUpgrades2.sharedPopup, "m_backButton"));
 		Assert.True(world.RunUntil(() => !PopupUpgrades2.sharedPopup));
 
@@ -285,7 +285,7 @@ public class BaseJobTests
 		world.RunFrames(1);
 		Press(GameWorld.Field<UIButtonNative>(PopupConfirmUpgrade2.sharedPopup, "m_confirmButton"));
 		Assert.Equal(1, editor.bricks[1, 3].brickUpgradeLevelMeta.index);
-		Assert.True(world.RunUntil(() => Me.Status.Silver == 0 && 60f == ServerBase().brickBuildTime[1, 3]));
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Silver == 0 && 60f == ServerBase().brickBuildTime[1, 3]));
 		Assert.Equal(1, Session.sharedSession.myBaseUpgradeLevel);
 		Assert.Empty(PlayerLoopHost.Exceptions);
 	}
@@ -388,15 +388,10 @@ public class BaseJobTests
 
 	// ---- helpers ----
 
-	static GameServer.User Me
-	{
-		get { return GameWorld.Server.Users.Single(u => u.Id == Session.sharedSession.user.id); }
-	}
-
 	/// The base as the server stand-in keeps it, read by the game's own MyBaseMeta (the default before any save).
 	static MyBaseMeta ServerBase()
 	{
-		var saved = Me.Base;
+		var saved = GameWorld.Me.Base;
 		var json = null == saved ? null : (Dictionary<string, object>)MiniJSON.Json.Deserialize("{\"data\":" + saved.ToJsonString() + "}");
 		var meta = new MyBaseMeta();
 		meta.deserialize(json, Session.sharedSession.defaultBaseMeta);
@@ -406,7 +401,7 @@ public class BaseJobTests
 	static SaveGame ServerSaveGame()
 	{
 		var saveGame = new SaveGame();
-		saveGame.deserialize((Dictionary<string, object>)MiniJSON.Json.Deserialize(Me.SaveData.ToJsonString()));
+		saveGame.deserialize((Dictionary<string, object>)MiniJSON.Json.Deserialize(GameWorld.Me.SaveData.ToJsonString()));
 		return saveGame;
 	}
 
@@ -429,7 +424,7 @@ public class BaseJobTests
 	{
 		var status = Session.sharedSession.userStatus;
 		Session.sharedSession.commitUserStatusMeta(new UserStatusMeta { silver = silver - status.silver, gold = gold - status.gold });
-		Assert.True(world.RunUntil(() => Me.Status.Silver == silver && Me.Status.Gold == gold
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Silver == silver && GameWorld.Me.Status.Gold == gold
 			&& Session.sharedSession.userStatus.silver == silver && Session.sharedSession.userStatus.gold == gold));
 	}
 
@@ -503,23 +498,14 @@ public class BaseJobTests
 
 	static void Press(UIButtonNative button) { Press(button.button); }
 
-	/// The screen point the main camera shows at this world position.
-	static Vector2 ScreenPoint(Vector3 world)
-	{
-		Camera camera = Camera.main;
-		float unitsPerPixel = 2 * camera.orthographicSize / Screen.height;
-		return new Vector2((world.x - camera.transform.position.x) / unitsPerPixel + Screen.width / 2f,
-			(world.y - camera.transform.position.y) / unitsPerPixel + Screen.height / 2f);
-	}
-
 	static void Touch(GameWorld world, params Vector3[] path)
 	{
 		foreach (var point in path)
 		{
-			PlayerLoopHost.SetPointer(true, ScreenPoint(point));
+			PlayerLoopHost.SetPointer(true, GameWorld.ToScreen(point));
 			world.RunFrames(1);
 		}
-		PlayerLoopHost.SetPointer(false, ScreenPoint(path[path.Length - 1]));
+		PlayerLoopHost.SetPointer(false, GameWorld.ToScreen(path[path.Length - 1]));
 		world.RunFrames(2);
 	}
 

@@ -49,7 +49,7 @@ public class EconomyJobTests
 		Assert.True(popup.watchAdButton.gameObject.activeSelf);
 		Driver.Press(popup.watchAdButton);
 		Assert.Equal(5, Session.sharedSession.userStatus.lifesNum);
-		Assert.True(world.RunUntil(() => !popup && Driver.Me.Status.LifesNum == 5));
+		Assert.True(world.RunUntil(() => !popup && GameWorld.Me.Status.LifesNum == 5));
 
 		// With gold (as a purchase commits it) the buy button fills the lives for fill_lifes_gold.
 		Driver.Commit(world, new UserStatusMeta { lifesNum = -3, gold = 10 }, s => s.LifesNum == 2 && s.Gold == 10);
@@ -58,7 +58,7 @@ public class EconomyJobTests
 		Driver.Press(popup.buyButton);
 		Assert.Equal(5, Session.sharedSession.userStatus.lifesNum);
 		Assert.True(world.RunUntil(() => !popup));
-		Assert.True(world.RunUntil(() => Driver.Me.Status.LifesNum == 5 && Driver.Me.Status.Gold == 0));
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.LifesNum == 5 && GameWorld.Me.Status.Gold == 0));
 
 		// Without gold it leads to the shop.
 		Driver.Commit(world, new UserStatusMeta { lifesNum = -1 }, s => s.LifesNum == 4);
@@ -81,7 +81,7 @@ public class EconomyJobTests
 
 		Driver.Press(GameWorld.Field<Button>(PopupFreeGems2.sharedPopup, "watchButton"));
 		Assert.Equal(1, Session.sharedSession.userStatus.gold);
-		Assert.True(world.RunUntil(() => Driver.Me.Status.Gold == 1));
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Gold == 1));
 		Assert.Equal("1", GameWorld.Field<Text>(HudMap2.sharedHudMap, "m_goldCountLabel").text);
 		Assert.Single(UnityEngine.Object.FindObjectsOfType<UIAlertView>());
 		Assert.Empty(PlayerLoopHost.Exceptions);
@@ -125,10 +125,10 @@ public class EconomyJobTests
 		Driver.AnswerAlert(UIAlertView.Option.Ok);
 
 		// The map reopened on the empty save game lists its first level again, unplayed.
-		Assert.True(world.RunUntil(() => Driver.Me.Status.Gold == 0 && !profile && Driver.Stars(1) == 0));
-		GameServer.Status status = Driver.Me.Status;
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Gold == 0 && !profile && Driver.Stars(1) == 0));
+		GameServer.Status status = GameWorld.Me.Status;
 		Assert.Equal((0, 0, 0d, 0d, 5), (status.MatchesWon, status.MatchesLost, status.Xp, status.Silver, status.LifesNum));
-		Assert.NotNull(Driver.Me.Base);
+		Assert.NotNull(GameWorld.Me.Base);
 		Assert.Contains("actions/user/update_level", GameWorld.Server.Calls.Skip(callsBefore));
 		Assert.Equal(1, Session.sharedSession.myBaseUpgradeLevel);
 		Assert.False(PlayerPrefs.HasKey("tutorial_UnlockMap"));
@@ -142,8 +142,8 @@ public class EconomyJobTests
 	{
 		var world = new GameWorld();
 		world.Boot();
-		Assert.True(world.RunUntil(() => Driver.Me.PushToken != null));
-		string token = Driver.Me.PushToken;
+		Assert.True(world.RunUntil(() => GameWorld.Me.PushToken != null));
+		string token = GameWorld.Me.PushToken;
 		PopupSettings2 settings = Driver.OpenSettings(world);
 		Assert.True(settings.musicSwitch.isOn && settings.soundSwitch.isOn && settings.notificationSwitch.isOn);
 
@@ -154,9 +154,9 @@ public class EconomyJobTests
 
 		// Notifications off registers "-1" in place of the token; on again registers the token.
 		Driver.Press(settings.notificationSwitch.offButton);
-		Assert.True(world.RunUntil(() => Driver.Me.PushToken == "-1"));
+		Assert.True(world.RunUntil(() => GameWorld.Me.PushToken == "-1"));
 		Driver.Press(settings.notificationSwitch.onButton);
-		Assert.True(world.RunUntil(() => Driver.Me.PushToken == token));
+		Assert.True(world.RunUntil(() => GameWorld.Me.PushToken == token));
 
 		// The next start reads them back.
 		world.Restart();
@@ -205,7 +205,7 @@ public class EconomyJobTests
 		Session.sharedSession.commitUserStatusMeta(new UserStatusMeta { silver = 25 });
 		Session.sharedSession.saveGame.newLevelData(1).stars = 2;
 		Session.sharedSession.saveGame.isDirty = true;
-		Assert.True(world.RunUntil(() => Driver.Me.Status.Silver == 25 && Driver.Stars(1) == 2));
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Silver == 25 && Driver.Stars(1) == 2));
 
 		// The defense-log and resource-request polls come again after 15 minutes, not before.
 		int logPolls = Driver.CallCount("actions/users/get_unread_defense_log_count");
@@ -224,11 +224,11 @@ public class EconomyJobTests
 		int refreshes = Driver.CallCount("user/reftoken");
 		Session.sharedSession.commitUserStatusMeta(new UserStatusMeta { silver = 5 });
 		Assert.True(world.RunUntil(() => Driver.CallCount("user/reftoken") > refreshes && UnityEngine.Object.FindObjectsOfType<UIAlertView>().Length == 1));
-		Assert.Equal(25, Driver.Me.Status.Silver);
+		Assert.Equal(25, GameWorld.Me.Status.Silver);
 		tokenField.SetValue(Session.sharedSession, token);
 		world.RunFrames(1);
 		Driver.AnswerAlert(UIAlertView.Option.Ok);
-		Assert.True(world.RunUntil(() => Driver.Me.Status.Silver == 30));
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Silver == 30));
 		Assert.Equal(token, Session.sharedSession.accessToken);
 		Assert.Empty(PlayerLoopHost.Exceptions);
 	}
@@ -274,11 +274,11 @@ public class EconomyJobTests
 		PlayerLoopHost.RunFrame(refill - 60);
 		world.RunFrames(10);
 		Assert.Equal(0, Session.sharedSession.userStatus.lifesNum);
-		Assert.Equal(0, Driver.Me.Status.LifesNum);
+		Assert.Equal(0, GameWorld.Me.Status.LifesNum);
 
 		PlayerLoopHost.RunFrame(120);
 		Assert.Equal(5, Session.sharedSession.userStatus.lifesNum);
-		Assert.True(world.RunUntil(() => Driver.Me.Status.LifesNum == 5));
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.LifesNum == 5));
 	}
 
 	[Fact]
@@ -380,16 +380,10 @@ public class EconomyJobTests
 /// How the job tests play: the buttons pressed as a tap does, the screens opened from where the player opens them.
 static class Driver
 {
-	/// This player's user as the server stand-in keeps it.
-	public static GameServer.User Me
-	{
-		get { return GameWorld.Server.Users.Single(u => u.Id == Session.sharedSession.user.id); }
-	}
-
 	/// The stars of a level in the save game the server keeps (-1 when it has none for it).
 	public static long Stars(int levelId)
 	{
-		return Me.SaveData?["levels_data"]?[levelId.ToString()]?["stars"]?.GetValue<long>() ?? -1;
+		return GameWorld.Me.SaveData?["levels_data"]?[levelId.ToString()]?["stars"]?.GetValue<long>() ?? -1;
 	}
 
 	/// A status delta committed as the game commits it, run until the server has it and the client has read the
@@ -402,7 +396,7 @@ static class Driver
 		Session.sharedSession.commitUserStatusMeta(delta);
 		Assert.True(world.RunUntil(() =>
 		{
-			GameServer.Status server = Me.Status;
+			GameServer.Status server = GameWorld.Me.Status;
 			UserStatusMeta local = Session.sharedSession.userStatus;
 			return answered && reached(server) && server.LifesNum == local.lifesNum && server.Gold == local.gold
 				&& server.Silver == local.silver && server.Xp == local.xp;

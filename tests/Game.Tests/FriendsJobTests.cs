@@ -27,11 +27,6 @@ public class FriendsJobTests
 		get { return Session.sharedSession.user.id; }
 	}
 
-	static GameServer.User serverUser(int id)
-	{
-		return GameWorld.Server.Users.Single(u => u.Id == id);
-	}
-
 	/// A new player on a new device, past the first levels' tutorials (as autocompleteTutorialIfMust ends them),
 	/// with silver (as a reward commits it).
 	static GameWorld newPlayer(float silver)
@@ -49,11 +44,11 @@ public class FriendsJobTests
 	static void addSilver(GameWorld world, float silver)
 	{
 		int id = myId;
-		double expected = serverUser(id).Status.Silver + silver;
+		double expected = GameWorld.ServerUser(id).Status.Silver + silver;
 		UserStatusMeta status = new UserStatusMeta();
 		status.silver = silver;
 		Session.sharedSession.commitUserStatusMeta(status, true);
-		awaitStatusSync(world, () => serverUser(id).Status.Silver == expected);
+		awaitStatusSync(world, () => GameWorld.ServerUser(id).Status.Silver == expected);
 	}
 
 	/// Runs until the server holds the status change and the client has taken its answer (the push is done, so
@@ -117,21 +112,6 @@ public class FriendsJobTests
 		return PopupChallengeFriendsAttackConfirm2.sharedPopup;
 	}
 
-	static Vector2 toScreen(Vector2 world)
-	{
-		Camera camera = Camera.main;
-		float pixelsPerUnit = Screen.height / (2 * camera.orthographicSize);
-		return new Vector2(Screen.width / 2f + (world.x - camera.transform.position.x) * pixelsPerUnit,
-			Screen.height / 2f + (world.y - camera.transform.position.y) * pixelsPerUnit);
-	}
-
-	static void collide(Component body, Component other)
-	{
-		body.SendMessage("OnCollisionEnter2D", new Collision2D {
-			collider = other.GetComponent<Collider2D>(),
-			contacts = new[] { new ContactPoint2D { point = other.transform.position } } });
-	}
-
 	/// From the open confirmation: Attack, one ball bought in the ball popup, Play; in the level built on the
 	/// victim's base the ball is chosen and launched, then the core falls (won) or the ball falls out (lost).
 	/// Returns the silver the balls cost.
@@ -156,7 +136,7 @@ public class FriendsJobTests
 		Hud2.sharedHud.ballSelector.GetComponentsInChildren<Button>().Single().onClick.Invoke();
 		world.RunFrames(1);
 		Ball ball = level.aliveBalls.Single();
-		Vector2 paddleArea = toScreen(new Vector2(0f, -5.5f));
+		Vector2 paddleArea = GameWorld.ToScreen(new Vector2(0f, -5.5f));
 		PlayerLoopHost.SetPointer(true, paddleArea);
 		world.RunFrames(1);
 		PlayerLoopHost.SetPointer(false, paddleArea);
@@ -165,8 +145,8 @@ public class FriendsJobTests
 		{
 			for (int i = 0; i < 100 && !level.coreBrick.isDestroyed; i++)
 			{
-				collide(ball, level.coreBrick);
-				collide(ball, level.paddle.paddleBody);
+				GameWorld.Collide(ball, level.coreBrick);
+				GameWorld.Collide(ball, level.paddle.paddleBody);
 			}
 			Assert.True(world.RunUntil(() => PopupGameOverVictory2.sharedPopup, 120));
 		}
@@ -205,7 +185,7 @@ public class FriendsJobTests
 		PopupChallengeFriendsAttackConfirm2 confirm = challengeRandomOpponent(attacker);
 		UserMeta victim = confirm.userMeta;
 		Assert.NotEqual(attackerId, victim.id);
-		Assert.NotNull(serverUser(victim.id).Base);
+		Assert.NotNull(GameWorld.ServerUser(victim.id).Base);
 		Assert.Equal(victim.fullName, confirm.opponentName.text);
 
 		float cost = attack(attacker, true);
@@ -217,8 +197,8 @@ public class FriendsJobTests
 		GameServer.DefenseLog log = awaitDefenseLog(attacker, victim.id, attackerId);
 		Assert.True(log.Win);
 		Assert.False(log.Read);
-		Assert.True(attacker.RunUntil(() => serverUser(attackerId).Status.MatchesWon == 1
-			&& serverUser(attackerId).Status.Silver == 20 - cost + log.SilverWon + log.SilverSteal));
+		Assert.True(attacker.RunUntil(() => GameWorld.ServerUser(attackerId).Status.MatchesWon == 1
+			&& GameWorld.ServerUser(attackerId).Status.Silver == 20 - cost + log.SilverWon + log.SilverSteal));
 
 		// Back leaves the raid for the attacker's own base.
 		attacker.RunFrames(1);
@@ -237,14 +217,14 @@ public class FriendsJobTests
 		// The base editor's challenge button.
 		GameWorld.Field<Button>(openBase(attacker), "m_challengeFriendsButton").onClick.Invoke();
 		UserMeta victim = challengeRandomOpponent(attacker).userMeta;
-		double victimSilver = serverUser(victim.id).Status.Silver;
+		double victimSilver = GameWorld.ServerUser(victim.id).Status.Silver;
 		attack(attacker, false);
 
 		// A lost raid: the victim's log says so, the attacker's match is lost with a life, the victim keeps its silver.
 		GameServer.DefenseLog log = awaitDefenseLog(attacker, victim.id, attackerId);
 		Assert.False(log.Win);
-		Assert.True(attacker.RunUntil(() => serverUser(attackerId).Status.MatchesLost == 1 && serverUser(attackerId).Status.LifesNum == lives - 1));
-		Assert.Equal(victimSilver, serverUser(victim.id).Status.Silver);
+		Assert.True(attacker.RunUntil(() => GameWorld.ServerUser(attackerId).Status.MatchesLost == 1 && GameWorld.ServerUser(attackerId).Status.LifesNum == lives - 1));
+		Assert.Equal(victimSilver, GameWorld.ServerUser(victim.id).Status.Silver);
 	}
 
 	[Fact]
@@ -363,13 +343,13 @@ public class FriendsJobTests
 		PopupRequestResourcesAccept2 accept = openIncomingRequest(friend, askerName, "50");
 		press(GameWorld.Field<UIButtonNative>(accept, "m_acceptButton"));
 		awaitStatusSync(friend, () => !PopupRequestResourcesAccept2.sharedPopup && request(askerId, friendId).Status == 1
-			&& serverUser(friendId).Status.Silver == 950);
+			&& GameWorld.ServerUser(friendId).Status.Silver == 950);
 		Assert.Empty(Session.sharedSession.incommingResourcesRequests);
 
 		PopupRequestResourcesAnswer2 answer = openAnswer(asker, "sent you some silver", "claim");
 		press(GameWorld.Field<UIButtonNative>(answer, "m_actionButton"));
 		awaitStatusSync(asker, () => !PopupRequestResourcesAnswer2.sharedPopup && request(askerId, friendId).Status == 3
-			&& serverUser(askerId).Status.Silver == 50);
+			&& GameWorld.ServerUser(askerId).Status.Silver == 50);
 		Assert.Empty(Session.sharedSession.answerResourcesRequests);
 	}
 
@@ -391,8 +371,8 @@ public class FriendsJobTests
 		press(GameWorld.Field<UIButtonNative>(answer, "m_actionButton"));
 		Assert.True(asker.RunUntil(() => !PopupRequestResourcesAnswer2.sharedPopup && request(askerId, friendId).Status == 3));
 		asker.RunFrames(30);
-		Assert.Equal(0, serverUser(askerId).Status.Silver);
-		Assert.Equal(1000, serverUser(friendId).Status.Silver);
+		Assert.Equal(0, GameWorld.ServerUser(askerId).Status.Silver);
+		Assert.Equal(1000, GameWorld.ServerUser(friendId).Status.Silver);
 	}
 
 	// ---- the rules ----
@@ -459,8 +439,8 @@ public class FriendsJobTests
 		GameServer.DefenseLog log = awaitDefenseLog(attacker, victimId, attackerId);
 		Assert.Equal(101, log.SilverSteal);
 		Assert.Equal(collected, log.SilverWon);
-		Assert.Equal(904, serverUser(victimId).Status.Silver);
-		Assert.True(attacker.RunUntil(() => serverUser(attackerId).Status.Silver == 20 - cost + collected + 101));
+		Assert.Equal(904, GameWorld.ServerUser(victimId).Status.Silver);
+		Assert.True(attacker.RunUntil(() => GameWorld.ServerUser(attackerId).Status.Silver == 20 - cost + collected + 101));
 	}
 
 	[Fact]

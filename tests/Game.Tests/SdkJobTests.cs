@@ -25,10 +25,10 @@ public class SdkJobTests
 			Driver.Press(GameWorld.Field<UIButtonNative>(profile, "m_connectButton"));
 			world.RunFrames(2);
 			Driver.Press(GameWorld.Field<UIButtonNative>(LoginFbPopup2.sharedPopup, "m_connectButton"));
-			Assert.True(world.RunUntil(() => !LoginFbPopup2.sharedPopup && Driver.Me.FacebookId == facebookId));
+			Assert.True(world.RunUntil(() => !LoginFbPopup2.sharedPopup && GameWorld.Me.FacebookId == facebookId));
 			Assert.Equal(userId, GameWorld.Server.Users.Single(u => u.FacebookId == facebookId).Id);
-			Assert.Equal("Ada", Driver.Me.Fname);
-			Assert.Equal("Lovelace", Driver.Me.Lname);
+			Assert.Equal("Ada", GameWorld.Me.Fname);
+			Assert.Equal("Lovelace", GameWorld.Me.Lname);
 			Assert.True(GameWorld.Field<GameObject>(profile, "m_disconnectPopup").activeSelf);
 			// The login downloads the save game again.
 			Assert.True(world.RunUntil(() => GameWorld.Server.Calls.Skip(callsBefore).SkipWhile(c => c != "user/signup").Contains("actions/user/get_data")));
@@ -77,7 +77,7 @@ public class SdkJobTests
 		Assert.True(login);
 		Assert.False(login.isConnecting);
 		Assert.True(GameWorld.Field<GameObject>(profile, "m_connectPopup").activeSelf);
-		Assert.Null(Driver.Me.FacebookId);
+		Assert.Null(GameWorld.Me.FacebookId);
 		Assert.Empty(PlayerLoopHost.Exceptions);
 	}
 
@@ -93,7 +93,7 @@ public class SdkJobTests
 		Driver.Press(watch);
 		Assert.Equal(1, Session.sharedSession.userStatus.gold);
 		Assert.Equal("1", GameWorld.Field<Text>(shop, "m_balanceLabel").text);
-		Assert.True(world.RunUntil(() => Driver.Me.Status.Gold == 1));
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Gold == 1));
 		Assert.Empty(PlayerLoopHost.Exceptions);
 	}
 
@@ -102,10 +102,10 @@ public class SdkJobTests
 	{
 		var world = new GameWorld();
 		world.Boot();
-		Assert.True(world.RunUntil(() => Driver.Me.PushToken != null));
-		Assert.StartsWith("local-push-token-", Driver.Me.PushToken);
-		Assert.Equal("android", Driver.Me.PushSystem);
-		Assert.Equal(Driver.Me.PushToken, PushNotificationService.sharedService.token);
+		Assert.True(world.RunUntil(() => GameWorld.Me.PushToken != null));
+		Assert.StartsWith("local-push-token-", GameWorld.Me.PushToken);
+		Assert.Equal("android", GameWorld.Me.PushSystem);
+		Assert.Equal(GameWorld.Me.PushToken, PushNotificationService.sharedService.token);
 	}
 
 	[Fact]
@@ -120,7 +120,7 @@ public class SdkJobTests
 		world.RunFrames(30);
 		Assert.Equal(0, Session.sharedSession.userStatus.gold);
 		Assert.DoesNotContain("actions/user/set_status", GameWorld.Server.Calls.Skip(callsBefore));
-		Assert.Equal(0, Driver.Me.Status.Gold);
+		Assert.Equal(0, GameWorld.Me.Status.Gold);
 		Assert.False(AdManager.sharedManager.adsDisabledByPurchase);
 		Assert.Empty(PlayerLoopHost.Exceptions);
 	}
@@ -134,7 +134,7 @@ public class SdkJobTests
 
 		PlayerLoopHost.ApprovePurchase("gems_100");
 		Driver.Press(Driver.BuyButton(shop, 1));
-		Assert.True(world.RunUntil(() => Driver.Me.Status.Gold == 100));
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Gold == 100));
 		Assert.Equal(100, Session.sharedSession.userStatus.gold);
 		Assert.Equal("100", GameWorld.Field<Text>(shop, "m_balanceLabel").text);
 		Assert.True(AdManager.sharedManager.adsDisabledByPurchase);

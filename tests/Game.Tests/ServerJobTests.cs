@@ -4,21 +4,16 @@ using Xunit;
 // The account sync through the game's own Session and Api classes against the server stand-in.
 public class ServerJobTests
 {
-	static GameServer.User serverUser()
-	{
-		return GameWorld.Server.Users.First(u => u.Id == Session.sharedSession.user.id);
-	}
-
 	[Fact]
 	public void StatusDeltaIsPushedAndReadBackByTheNextStart()
 	{
 		GameWorld world = new GameWorld();
 		world.Boot();
-		double gold = serverUser().Status.Gold;
+		double gold = GameWorld.Me.Status.Gold;
 		UserStatusMeta delta = new UserStatusMeta();
 		delta.gold = 25;
 		Session.sharedSession.commitUserStatusMeta(delta);
-		Assert.True(world.RunUntil(() => serverUser().Status.Gold == gold + 25), "set_status never reached the server");
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Gold == gold + 25), "set_status never reached the server");
 
 		int reads = GameWorld.Server.Calls.Count(c => c == "actions/user/get");
 		world.Restart();
@@ -34,12 +29,12 @@ public class ServerJobTests
 		world.Boot();
 		string oldToken = Session.sharedSession.accessToken;
 		GameWorld.Server.ExpireToken(oldToken);
-		double silver = serverUser().Status.Silver;
+		double silver = GameWorld.Me.Status.Silver;
 		UserStatusMeta delta = new UserStatusMeta();
 		delta.silver = 7;
 		Session.sharedSession.commitUserStatusMeta(delta);
 
-		Assert.True(world.RunUntil(() => serverUser().Status.Silver == silver + 7), "the push was not retried with a new token");
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Silver == silver + 7), "the push was not retried with a new token");
 		Assert.Contains("user/reftoken", GameWorld.Server.Calls);
 		Assert.NotEqual(oldToken, Session.sharedSession.accessToken);
 	}
