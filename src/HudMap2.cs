@@ -90,7 +90,7 @@ public class HudMap2 : MonoBehaviour
 
     /// <summary>
     /// Downloads the player's base (or takes the offline copy), then behind the fade builds the
-    /// base editor and hides the map and this HUD.
+    /// base editor, hides the map and this HUD and starts the editor's tutorial.
     /// </summary>
     public void gotoMyBase()
     {
@@ -107,9 +107,12 @@ public class HudMap2 : MonoBehaviour
             {
                 m_isLoadingMyBase = false;
 
-                LevelBuilder.sharedLevelBuilder.buildLevelEditorWithMetaData(session.myBaseMeta.editableLevelMeta);
+                LevelEditor editor = LevelBuilder.sharedLevelBuilder.buildLevelEditorWithMetaData(session.myBaseMeta.editableLevelMeta);
                 HudMap2.activateSharedHudMap(false);
                 Map.activateSharedMap(false);
+
+                // The editor's tutorial needs its HUD, which the editor opens as it starts.
+                Engine.sharedEngine.dispatchShort(editor.spawnTutorial);
             });
         });
     }

@@ -47,6 +47,41 @@ public class BaseJobTests
 	}
 
 	[Fact]
+	public void TheFirstVisitFromTheUnlockMyBaseHintRunsTheBaseTutorialsWhoseTapPlacesTheFirstBrick()
+	{
+		// A new player as after levels 1 to 3: their stars saved, the map's first hint done, 18 silver.
+		var world = new GameWorld();
+		world.Boot();
+		var levels = Session.sharedSession.levelsMetaForChapter(Session.sharedSession.allChaptersMeta[0]);
+		for (int i = 0; i < 3; i++) Session.sharedSession.saveGame.newLevelData(levels[i].id).stars = 3;
+		TutorialManager.sharedManager.findTutorialWithType(Tutorial.Type.UnlockMap).state = Tutorial.State.Completed;
+		Grant(world, 18, 0);
+		world.RunFrames(1);
+
+		// Play opens the map, whose UnlockMyBase hint leads into the base; there WelcomeToMyBase shows.
+		Press(GameWorld.Field<UIButtonNative>(MainMenu2.sharedMenu, "m_playButton"));
+		AssertTutorialTapped(world, Tutorial.Type.UnlockMyBase);
+		AssertTutorialTapped(world, Tutorial.Type.WelcomeToMyBase);
+		Assert.True(world.RunUntil(() => LevelEditor.sharedLevelEditor && PopupLevelEditorBuildMode2.sharedPopup));
+
+		// Build mode with the EditBricks marker: its tap drops the brick into [2,3], and BrickControl follows.
+		AssertTutorialTapped(world, Tutorial.Type.EditBricks);
+		Assert.True(world.RunUntil(() => null != LevelEditor.sharedLevelEditor.bricks[2, 3]));
+		AssertTutorialTapped(world, Tutorial.Type.BrickControl);
+		Assert.True(TutorialManager.sharedManager.isTutorialCompleted(Tutorial.Type.EditBricks));
+		Assert.True(TutorialManager.sharedManager.isTutorialCompleted(Tutorial.Type.WelcomeToMyBase));
+
+		// A later pick places a brick and takes its 10 silver; Back saves both bricks.
+		PickBrickInBuildMode(world);
+		Assert.Equal(1, LevelEditor.sharedLevelEditor.bricks[0, 0].brickMeta.id);
+		Press(GameWorld.Field<Button>(HudLevelEditor2.sharedHudLevelEditor, "m_backButton"));
+		Assert.True(world.RunUntil(() => !LevelEditor.sharedLevelEditor && GameWorld.Me.Status.Silver == 8
+			&& null != ServerBase().editableLevelMeta.bricksMapping[2, 3] && null != ServerBase().editableLevelMeta.bricksMapping[0, 0]));
+		Assert.False(TutorialManager.sharedManager.isHavingRunningTutorialExt);
+		Assert.Empty(PlayerLoopHost.Exceptions);
+	}
+
+	[Fact]
 	public void MoveABrickByTouchThenBackSavesAndReturnsToTheMap()
 	{
 		var world = OpenMap();
@@ -472,6 +507,14 @@ public class BaseJobTests
 		Assert.Equal("brick", cell.brickMeta.name);
 		Press(GameWorld.Field<Button>(cell, "m_selectButton"));
 		world.RunFrames(1);
+	}
+
+	/// The hint of that type shows and the player taps it.
+	static void AssertTutorialTapped(GameWorld world, Tutorial.Type type)
+	{
+		Assert.True(world.RunUntil(() => Tutorial.State.Running == TutorialManager.sharedManager.findTutorialWithType(type).state), type + " never showed");
+		world.RunFrames(60);
+		Driver.Tap(world);
 	}
 
 	static T[] Cells<T>() where T : UITableViewCellNative

@@ -409,7 +409,7 @@ public class FriendsJobTests
 		layout[0, 0] = new LevelMeta.BrickMappingNode(1, 0);
 		layout[0, 1] = new LevelMeta.BrickMappingNode(1, 1);
 		layout[0, 2] = new LevelMeta.BrickMappingNode(1, 8);
-		layout[0, 3] = new LevelMeta.BrickMappingNode(99, 0);
+		layout[0, 6] = new LevelMeta.BrickMappingNode(99, 0);
 		saveBase(victimWorld, layout);
 
 		GameWorld attacker = newPlayer(20);
