@@ -1,7 +1,9 @@
 // Stand-in for the Unity engine's UI (UnityEngine.UI, UnityEngine.EventSystems, UnityEngine.Events): graphics and
-// controls keep their values; UnityEvent.Invoke runs the listeners, which is how a driver presses a button.
+// controls keep their values; UnityEvent.Invoke runs the persistent calls and the listeners, which is how a driver
+// presses a button.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -10,13 +12,42 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
+    /// A call set up in the editor (a prefab's data): a method without arguments, by name, on the target; on a
+    /// GameObject, on the first of its components that has it.
+    [Serializable]
+    class PersistentCall
+    {
+        [SerializeField] Object m_Target;
+        [SerializeField] string m_MethodName;
+
+        internal void Invoke()
+        {
+            if (m_Target == null) return;
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            var go = m_Target as GameObject;
+            var target = go == null ? (object)m_Target : go.m_components.Find(c => c.GetType().GetMethod(m_MethodName, flags, null, Type.EmptyTypes, null) != null);
+            var method = target?.GetType().GetMethod(m_MethodName, flags, null, Type.EmptyTypes, null);
+            if (method == null) { Debug.LogError("UnityEvent: no method " + m_MethodName + " on " + m_Target.name); return; }
+            method.Invoke(target, BindingFlags.DoNotWrapExceptions, null, null, null);
+        }
+    }
+
+    [Serializable]
+    class PersistentCallGroup
+    {
+        [SerializeField] List<PersistentCall> m_Calls = new List<PersistentCall>();
+        internal void Invoke() { foreach (var c in m_Calls.ToArray()) c.Invoke(); }
+    }
+
+    /// The persistent calls run first, then the listeners added at run time, as Unity's.
     [Serializable]
     public class UnityEvent
     {
+        [SerializeField] PersistentCallGroup m_PersistentCalls = new PersistentCallGroup();
         [NonSerialized] List<UnityAction> m_listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) { m_listeners.Add(call); }
         public void RemoveAllListeners() { m_listeners.Clear(); }
-        public void Invoke() { foreach (var l in m_listeners.ToArray()) l(); }
+        public void Invoke() { m_PersistentCalls.Invoke(); foreach (var l in m_listeners.ToArray()) l(); }
     }
 
     [Serializable]

@@ -258,9 +258,12 @@ public class BaseJobTests
 		Press(GameWorld.Field<UIButtonNative>(PopupConfirmUpgrade2.sharedPopup, "m_confirmButton"));
 		world.RunFrames(1);
 		Assert.Equal("x 3", GameWorld.Field<Text>(PopupNotEnoughSilverToUpgrade2.sharedPopup, "m_goldValue").text);
+		// Its free gems button plays the rewarded video (aob_rewardGems): one gem, sent to the server.
+		Press(GameWorld.Field<UIButtonNative>(PopupNotEnoughSilverToUpgrade2.sharedPopup, "m_freeGemsButton"));
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Gold == 101));
 		Press(GameWorld.Field<UIButtonNative>(PopupNotEnoughSilverToUpgrade2.sharedPopup, "m_buyButton"));
 		Assert.Equal(1, Session.sharedSession.saveGame.paddleData(1).upgradeLevelIndex);
-		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Gold == 97));
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Gold == 98));
 		Press(GameWorld.Field<UIButtonNative>(PopupUpgrades2.sharedPopup, "m_backButton"));
 		Assert.True(world.RunUntil(() => !PopupUpgrades2.sharedPopup));
 
