@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using MiniJSON;
 using UnityEngine;
 using UnityEngine.UI;
@@ -9,10 +8,11 @@ using Xunit;
 
 /// The friends and attack jobs (J15-J19): challenge, an attack on a base settled with the server, the defense log
 /// and revenge, resource requests. Two players are two worlds (two devices) on the one server stand-in; a world
-/// restarted on its PlayerPrefs file is that player again. Friends come only from Facebook, whose stand-in has
-/// none, so a victim here is the server's random one, the attacker found in the defense log, or a player looked up
-/// by id (Session.requestUserMeta) and handed to the popup a friend's row opens. The physics' part of the attack
-/// level (a ball hitting the core, falling out) is played with messages and positions.
+/// restarted on its PlayerPrefs file is that player again. Friends come only from Facebook: each player links a
+/// Facebook account of its own (FB_USER_ID) and the one whose friends list names the other (FB_FRIENDS) sees its
+/// row. A victim is otherwise the server's random one, the attacker found in the defense log, or a player looked up
+/// by id (Session.requestUserMeta). The physics' part of the attack level (a ball hitting the core, falling out) is
+/// played with messages and positions.
 public class FriendsJobTests
 {
 	// ---- the player's and the physics' part ----
@@ -170,6 +170,53 @@ public class FriendsJobTests
 		return GameWorld.Server.ResourceRequests.Single(r => r.FromId == fromId && r.ToId == toId);
 	}
 
+	/// Signs the player in to a new Facebook account (FB_USER_ID) through a connect button (the profile's, or a
+	/// friends popup's connect module) and the login popup's Connect: the server links the player to it. Returns
+	/// the account's id.
+	static string connectFacebook(GameWorld world, UIButtonNative connectButton)
+	{
+		string facebookId = "fb_" + Guid.NewGuid().ToString("N");
+		Environment.SetEnvironmentVariable("FB_USER_ID", facebookId);
+		press(connectButton);
+		world.RunFrames(2);
+		press(GameWorld.Field<UIButtonNative>(LoginFbPopup2.sharedPopup, "m_connectButton"));
+		Assert.True(world.RunUntil(() => !LoginFbPopup2.sharedPopup && GameWorld.Me.FacebookId == facebookId));
+		return facebookId;
+	}
+
+	/// A new player with silver, linked to Facebook from its profile, and named Bob Local in the friends list of
+	/// the Facebook account the next player connects.
+	static GameWorld newFacebookFriend(float silver)
+	{
+		GameWorld world = newPlayer(silver);
+		string facebookId = connectFacebook(world, GameWorld.Field<UIButtonNative>(Driver.OpenProfile(world), "m_connectButton"));
+		Environment.SetEnvironmentVariable("FB_FRIENDS", facebookId + ":Bob Local");
+		return world;
+	}
+
+	static void forgetFacebookAccounts()
+	{
+		Environment.SetEnvironmentVariable("FB_USER_ID", null);
+		Environment.SetEnvironmentVariable("FB_FRIENDS", null);
+	}
+
+	/// The friends popup, not connected yet: its connect module's Connect links the player to Facebook; then the
+	/// one friend's row, once the friend's game user has arrived (its spinner gone) and the row's button can be tapped.
+	static T connectAndFindFriend<T>(GameWorld world, Component popup, string rowButton) where T : UITableViewCellNative
+	{
+		world.RunFrames(1);
+		Assert.True(GameWorld.Field<GameObject>(popup, "m_connectModule").activeSelf);
+		connectFacebook(world, GameWorld.Field<UIButtonNative>(popup, "m_connectButton"));
+		UITableViewNative table = GameWorld.Field<UITableViewNative>(popup, "m_tableView");
+		Assert.True(world.RunUntil(() => table.visibleCells.Length == 1
+			&& !GameWorld.Field<GameObject>(table.visibleCells[0], "m_loadingSpinner").activeSelf));
+		T row = (T)table.visibleCells[0];
+		world.RunFrames(1);
+		Assert.True(GameWorld.Field<UIButtonNative>(row, rowButton).userInteractionEnabled);
+		Assert.Equal("Bob Local", GameWorld.Field<Text>(row, "m_friendNameLabel").text);
+		return row;
+	}
+
 	// ---- the jobs ----
 
 	[Fact]
@@ -228,6 +275,38 @@ public class FriendsJobTests
 	}
 
 	[Fact]
+	public void AFacebookFriendsRowChallengesItsBaseAndReachesItsDefenseLog()
+	{
+		try
+		{
+			GameWorld victimWorld = newFacebookFriend(50);
+			int victimId = myId;
+			saveBase(victimWorld);
+			GameWorld attacker = newPlayer(20);
+			int attackerId = myId;
+
+			// The menu's Challenge, connected from the popup: the friend's row shows the silver a raid wins.
+			attacker.RunFrames(1);
+			press(GameWorld.Field<UIButtonNative>(MainMenu2.sharedMenu, "m_challengeButton"));
+			Assert.True(attacker.RunUntil(() => PopupChallengeFriends2.sharedPopup));
+			ChallengeFriendCell2 row = connectAndFindFriend<ChallengeFriendCell2>(attacker, PopupChallengeFriends2.sharedPopup, "m_attackButton");
+			Assert.Equal(victimId, row.friendMeta.userMeta.id);
+			Assert.Equal("5", GameWorld.Field<Text>(row, "m_silverLabel").text);
+
+			// The row's attack: the confirmation for the friend, the raid won and settled in the friend's log.
+			press(GameWorld.Field<UIButtonNative>(row, "m_attackButton"));
+			Assert.Same(row.friendMeta.userMeta, PopupChallengeFriendsAttackConfirm2.sharedPopup.userMeta);
+			attack(attacker, true);
+			Assert.True(awaitDefenseLog(attacker, victimId, attackerId).Win);
+			Assert.Empty(PlayerLoopHost.Exceptions);
+		}
+		finally
+		{
+			forgetFacebookAccounts();
+		}
+	}
+
+	[Fact]
 	public void TheDefenseLogShowsTheUnreadRaidAndItsRevengeAttacksTheAttacker()
 	{
 		GameWorld victimWorld = newPlayer(50);
@@ -271,24 +350,14 @@ public class FriendsJobTests
 		Assert.True(awaitDefenseLog(victimWorld, attackerId, victimId).Win);
 	}
 
-	/// The friend's row of PopupRequestResources2 opens the amount popup with the friend's game user; the list
-	/// comes only from Facebook (not signed in here: its connect module), so the friend is made as ApiSocial makes
-	/// one from a friends page and given the game user looked up by id.
-	static void askForSilver(GameWorld asker, int friendId, float slider)
+	/// The base's request button, connected from the popup: the friend's row (with its silver) opens the amount popup.
+	static void askForSilver(GameWorld asker, float slider)
 	{
 		GameWorld.Field<Button>(openBase(asker), "m_requestResourcesButton").onClick.Invoke();
-		PopupRequestResources2 list = PopupRequestResources2.sharedPopup;
-		asker.RunFrames(1);
-		Assert.True(GameWorld.Field<GameObject>(list, "m_connectModule").activeSelf);
-		press(GameWorld.Field<UIButtonNative>(list, "m_backButton"));
-		Assert.True(asker.RunUntil(() => !PopupRequestResources2.sharedPopup));
-
-		UserMeta user = lookUp(asker, friendId);
-		FriendMeta friend = new FriendMeta();
-		typeof(FriendMeta).GetMethod("initWithFacebookApiParams", BindingFlags.Instance | BindingFlags.NonPublic)
-			.Invoke(friend, new object[] { "fb" + friendId, user.fullName, null, false });
-		friend.userMeta = user;
-		PopupRequestResourcesNum2 popup = PopupRequestResourcesNum2.openSharedPopup(friend, null);
+		RequestResourceCell2 row = connectAndFindFriend<RequestResourceCell2>(asker, PopupRequestResources2.sharedPopup, "m_requestButton");
+		Assert.Equal("1,000", GameWorld.Field<Text>(row, "m_silverLabel").text);
+		press(GameWorld.Field<UIButtonNative>(row, "m_requestButton"));
+		PopupRequestResourcesNum2 popup = PopupRequestResourcesNum2.sharedPopup;
 		asker.RunFrames(1);
 		// A quarter of the friend's share (10% of 1000 silver) at first; the slider sets the amount.
 		Text amount = GameWorld.Field<Text>(popup, "m_resourcesNumLabel");
@@ -329,50 +398,65 @@ public class FriendsJobTests
 	}
 
 	[Fact]
-	public void ARequestForSilverIsAskedAcceptedAndCollected()
+	public void ARequestForSilverFromAFacebookFriendsRowIsAcceptedAndCollected()
 	{
-		GameWorld friend = newPlayer(1000);
-		int friendId = myId;
-		GameWorld asker = newPlayer(0);
-		int askerId = myId;
-		string askerName = Session.sharedSession.user.fullName;
-		askForSilver(asker, friendId, 0.5f);
-		Assert.Equal(50, request(askerId, friendId).Count);
-		Assert.Equal(0, request(askerId, friendId).Status);
+		try
+		{
+			GameWorld friend = newFacebookFriend(1000);
+			int friendId = myId;
+			GameWorld asker = newPlayer(0);
+			int askerId = myId;
+			askForSilver(asker, 0.5f);
+			string askerName = Session.sharedSession.user.fullName;
+			Assert.Equal(50, request(askerId, friendId).Count);
+			Assert.Equal(0, request(askerId, friendId).Status);
 
-		PopupRequestResourcesAccept2 accept = openIncomingRequest(friend, askerName, "50");
-		press(GameWorld.Field<UIButtonNative>(accept, "m_acceptButton"));
-		awaitStatusSync(friend, () => !PopupRequestResourcesAccept2.sharedPopup && request(askerId, friendId).Status == 1
-			&& GameWorld.ServerUser(friendId).Status.Silver == 950);
-		Assert.Empty(Session.sharedSession.incommingResourcesRequests);
+			PopupRequestResourcesAccept2 accept = openIncomingRequest(friend, askerName, "50");
+			press(GameWorld.Field<UIButtonNative>(accept, "m_acceptButton"));
+			awaitStatusSync(friend, () => !PopupRequestResourcesAccept2.sharedPopup && request(askerId, friendId).Status == 1
+				&& GameWorld.ServerUser(friendId).Status.Silver == 950);
+			Assert.Empty(Session.sharedSession.incommingResourcesRequests);
 
-		PopupRequestResourcesAnswer2 answer = openAnswer(asker, "sent you some silver", "claim");
-		press(GameWorld.Field<UIButtonNative>(answer, "m_actionButton"));
-		awaitStatusSync(asker, () => !PopupRequestResourcesAnswer2.sharedPopup && request(askerId, friendId).Status == 3
-			&& GameWorld.ServerUser(askerId).Status.Silver == 50);
-		Assert.Empty(Session.sharedSession.answerResourcesRequests);
+			PopupRequestResourcesAnswer2 answer = openAnswer(asker, "sent you some silver", "claim");
+			press(GameWorld.Field<UIButtonNative>(answer, "m_actionButton"));
+			awaitStatusSync(asker, () => !PopupRequestResourcesAnswer2.sharedPopup && request(askerId, friendId).Status == 3
+				&& GameWorld.ServerUser(askerId).Status.Silver == 50);
+			Assert.Empty(Session.sharedSession.answerResourcesRequests);
+			Assert.Empty(PlayerLoopHost.Exceptions);
+		}
+		finally
+		{
+			forgetFacebookAccounts();
+		}
 	}
 
 	[Fact]
 	public void ADeclinedRequestIsClosedWithoutSilver()
 	{
-		GameWorld friend = newPlayer(1000);
-		int friendId = myId;
-		GameWorld asker = newPlayer(0);
-		int askerId = myId;
-		string askerName = Session.sharedSession.user.fullName;
-		askForSilver(asker, friendId, 1f);
+		try
+		{
+			GameWorld friend = newFacebookFriend(1000);
+			int friendId = myId;
+			GameWorld asker = newPlayer(0);
+			int askerId = myId;
+			askForSilver(asker, 1f);
+			string askerName = Session.sharedSession.user.fullName;
 
-		PopupRequestResourcesAccept2 accept = openIncomingRequest(friend, askerName, "100");
-		press(GameWorld.Field<UIButtonNative>(accept, "m_declineButton"));
-		Assert.True(friend.RunUntil(() => !PopupRequestResourcesAccept2.sharedPopup && request(askerId, friendId).Status == 2));
+			PopupRequestResourcesAccept2 accept = openIncomingRequest(friend, askerName, "100");
+			press(GameWorld.Field<UIButtonNative>(accept, "m_declineButton"));
+			Assert.True(friend.RunUntil(() => !PopupRequestResourcesAccept2.sharedPopup && request(askerId, friendId).Status == 2));
 
-		PopupRequestResourcesAnswer2 answer = openAnswer(asker, "declined silver request", "close");
-		press(GameWorld.Field<UIButtonNative>(answer, "m_actionButton"));
-		Assert.True(asker.RunUntil(() => !PopupRequestResourcesAnswer2.sharedPopup && request(askerId, friendId).Status == 3));
-		asker.RunFrames(30);
-		Assert.Equal(0, GameWorld.ServerUser(askerId).Status.Silver);
-		Assert.Equal(1000, GameWorld.ServerUser(friendId).Status.Silver);
+			PopupRequestResourcesAnswer2 answer = openAnswer(asker, "declined silver request", "close");
+			press(GameWorld.Field<UIButtonNative>(answer, "m_actionButton"));
+			Assert.True(asker.RunUntil(() => !PopupRequestResourcesAnswer2.sharedPopup && request(askerId, friendId).Status == 3));
+			asker.RunFrames(30);
+			Assert.Equal(0, GameWorld.ServerUser(askerId).Status.Silver);
+			Assert.Equal(1000, GameWorld.ServerUser(friendId).Status.Silver);
+		}
+		finally
+		{
+			forgetFacebookAccounts();
+		}
 	}
 
 	// ---- the rules ----

@@ -1,4 +1,5 @@
-// Stand-in for the Facebook SDK for Unity (Facebook.Unity.FB): one local account, set by FB_USER_ID and FB_USER_NAME.
+// Stand-in for the Facebook SDK for Unity (Facebook.Unity.FB): one local account, set by FB_USER_ID and FB_USER_NAME,
+// whose friends are the accounts of FB_FRIENDS.
 using System;
 using System.Collections.Generic;
 
@@ -56,8 +57,9 @@ namespace Facebook.Unity
 		}
 
 		/// <summary>
-		/// "me" answers the account's id and the fields asked for (name by default); any other
-		/// query (the friends lists) answers an empty list.
+		/// "me" answers the account's id and the fields asked for (name by default); "me/friends" answers
+		/// the page (formData offset and limith) of the accounts in FB_FRIENDS ("id:name,id:name"); any
+		/// other query (the invitable friends) answers an empty list.
 		/// </summary>
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback, IDictionary<string, string> formData = null)
 		{
@@ -89,8 +91,22 @@ namespace Facebook.Unity
 			}
 			else
 			{
-				answer["data"] = new List<object>();
-				answer["summary"] = new Dictionary<string, object> { { "total_count", 0L } };
+				List<object> friends = new List<object>();
+				string setting = Environment.GetEnvironmentVariable("FB_FRIENDS");
+				if (parts[0] == "me/friends" && !string.IsNullOrEmpty(setting))
+				{
+					foreach (string pair in setting.Split(','))
+					{
+						string[] idName = pair.Split(':', 2);
+						friends.Add(new Dictionary<string, object> { { "id", idName[0].Trim() }, { "name", idName[1].Trim() } });
+					}
+				}
+				string value;
+				int offset = null != formData && formData.TryGetValue("offset", out value) ? int.Parse(value) : 0;
+				int limit = null != formData && formData.TryGetValue("limith", out value) ? int.Parse(value) : friends.Count;
+				offset = Math.Min(offset, friends.Count);
+				answer["data"] = friends.GetRange(offset, Math.Min(limit, friends.Count - offset));
+				answer["summary"] = new Dictionary<string, object> { { "total_count", (long)friends.Count } };
 			}
 			callback?.Invoke(new Result(answer, null, false));
 		}
