@@ -21,7 +21,7 @@ namespace UnityEngine
         public static IReadOnlyList<Exception> Exceptions { get { return s_exceptions; } }
 
         /// One frame: time, input, native callbacks queued earlier, pending Start()s, Update()s, coroutines,
-        /// end-of-frame destroys.
+        /// OnGUI()s (once each), end-of-frame destroys.
         public static void RunFrame(float deltaTime)
         {
             s_frame++;
@@ -42,6 +42,8 @@ namespace UnityEngine
                     if (!mb.m_destroyed && mb.gameObject.activeInHierarchy) co.Tick();
                 mb.m_coroutines.RemoveAll(c => c.m_done);
             }
+            foreach (var mb in LiveBehaviours())
+                if (mb.m_started && Runs(mb)) Call(mb, "OnGUI");
             var destroys = s_pendingDestroys.ToArray();
             s_pendingDestroys.Clear();
             foreach (var o in destroys) DestroyNow(o);
@@ -99,8 +101,11 @@ namespace UnityEngine
         /// Input.GetKeyUp(key) is true during the next frame only.
         public static void PressKey(KeyCode key) { Input.s_pendingKeysUp.Add(key); }
 
-        /// Input.inputString during the next frame only (also typed into an open TouchScreenKeyboard).
+        /// Input.inputString during the next frame only (also typed into an open TouchScreenKeyboard and GUILayout text fields).
         public static void TypeText(string s) { Input.s_pendingInput += s; }
+
+        /// GUILayout.Button(label) is true during the next frame only.
+        public static void PressGuiButton(string label) { Input.s_pendingGuiButton = label; }
 
         /// The next purchase of this product through the billing plugin comes back bought.
         public static void ApprovePurchase(string productId) { AndroidJavaObject.s_approved.Add(productId); }

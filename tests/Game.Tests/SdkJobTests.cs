@@ -1,11 +1,12 @@
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
 /// The SDK stand-ins doing their part in the game's jobs (issue 8): Facebook login (J24), a rewarded ad (J8),
-/// push registration (J25) and billing (J13), each through the screens the player opens.
+/// push registration (J25) and billing (J13), each through the screens the player opens; and the Facebook example Pay menu.
 public class SdkJobTests
 {
 	[Fact]
@@ -138,6 +139,35 @@ public class SdkJobTests
 		Assert.Equal(100, Session.sharedSession.userStatus.gold);
 		Assert.Equal("100", GameWorld.Field<Text>(shop, "m_balanceLabel").text);
 		Assert.True(AdManager.sharedManager.adsDisabledByPurchase);
+		Assert.Empty(PlayerLoopHost.Exceptions);
+	}
+
+	[Fact]
+	public void FacebookPayMenuSendsTheTypedProductAndAnswersUnpaid()
+	{
+		var world = new GameWorld();
+		world.Boot();
+		int callsBefore = GameWorld.Server.Calls.Count;
+		Component pay = new GameObject("Pay").AddComponent(typeof(Session).Assembly.GetType("Facebook.Unity.Example.Pay"));
+		TextWriter console = Console.Out;
+		var log = new StringWriter();
+		Console.SetOut(log);
+		try
+		{
+			PlayerLoopHost.TypeText("gems_100");
+			world.RunFrames(1);
+			PlayerLoopHost.PressGuiButton("Call Pay");
+			world.RunFrames(30);
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+
+		Assert.Equal("gems_100", GameWorld.Field<string>(pay, "payProduct"));
+		Assert.Single(log.ToString().Split("Error Response: payment not made").Skip(1));
+		Assert.Equal(0, Session.sharedSession.userStatus.gold);
+		Assert.DoesNotContain("actions/user/set_status", GameWorld.Server.Calls.Skip(callsBefore));
 		Assert.Empty(PlayerLoopHost.Exceptions);
 	}
 }

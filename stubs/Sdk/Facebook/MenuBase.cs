@@ -1,4 +1,5 @@
-// Stand-in for the Facebook SDK for Unity's example menus (Facebook.Unity.Example.MenuBase): no GUI, nothing is pressed.
+// Stand-in for the Facebook SDK for Unity's example menus (Facebook.Unity.Example.MenuBase): the menu is laid out
+// each frame with the engine stand-in's GUILayout (nothing drawn; the host types text and presses buttons).
 using UnityEngine;
 
 namespace Facebook.Unity.Example
@@ -7,13 +8,19 @@ namespace Facebook.Unity.Example
 	{
 		protected abstract void GetGui();
 
+		private void OnGUI()
+		{
+			GetGui();
+		}
+
 		protected bool Button(string label)
 		{
-			return false;
+			return GUILayout.Button(label);
 		}
 
 		protected void LabelAndTextField(string label, ref string text)
 		{
+			text = GUILayout.TextField(text);
 		}
 
 		protected void HandleResult(IResult result)
