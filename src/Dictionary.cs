@@ -111,10 +111,10 @@ public static class DictionaryExtensions
 	public static void commit(this Dictionary dict, ICommitable commitable)
 	{
 		Dictionary pending = dict.dictionaryForKey(kCommitPending);
-		if (null == pending)
+		if (null == pending || 0 == pending.Count)
 		{
-			// The first delta is kept as it is, as Session keeps its first pending status:
-			// merging it into a blank instance would clamp its negative values at 0.
+			// The first delta (an empty one is none) is kept as it is, as Session keeps its first
+			// pending status: merging it into a blank instance would clamp its negative values at 0.
 			pending = commitable.serialize();
 		}
 		else

@@ -13,6 +13,8 @@ public class Level : UnityEngine.MonoBehaviour
     {
         if(null != Level.currentLevel) {
             Hud2.destroySharedHud();
+            // Destroyed at the end of the frame: inactive until then, it runs no further frame without its HUD.
+            Level.currentLevel.gameObject.SetActive(false);
             UnityEngine.Object.Destroy(Level.currentLevel.gameObject);
         }
     }
