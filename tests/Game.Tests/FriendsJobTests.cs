@@ -533,15 +533,15 @@ public class FriendsJobTests
 		GameWorld victimWorld = newPlayer(0);
 		int victimId = myId;
 
-		// 51 raids settled as the game-over popups settle them, every other one won.
+		// 51 raids settled one after another as the game-over popups settle them, every other one won.
 		GameWorld attacker = newPlayer(0);
 		UserMeta victim = lookUp(attacker, victimId);
 		int settled = 0;
 		for (int i = 0; i < 51; i++)
 		{
 			Session.sharedSession.saveMultiplayerGame(victim, i % 2 == 0, 0, 0, 10, (session, error) => settled++);
+			Assert.True(attacker.RunUntil(() => settled == i + 1));
 		}
-		Assert.True(attacker.RunUntil(() => settled == 51));
 
 		comeBack(victimWorld);
 		Assert.True(victimWorld.RunUntil(() => Session.sharedSession.unreadDefenseLogCount == 51));
