@@ -383,12 +383,12 @@ public class AdProvider_AdColony : IAdProvider
 			if(String.IsNullOrEmpty(zoneId))
 			{
 				// zone id is not available
-				// create new request to avoid request all are failed	
-				loadNextRewardAdPlacesToAutoLoad();
-				
 				// With no zone id the failed place is unknown, so every pending marker is cleared
 				// to keep places from staying stuck as requesting.
 				adsRequests.Clear();	// as no request has been completed, clear all pending requests
+				
+				// create new request to avoid request all are failed	
+				loadNextRewardAdPlacesToAutoLoad();
 			}
 			else
 			{
@@ -439,7 +439,7 @@ public class AdProvider_AdColony : IAdProvider
 			
 				// Only gems and lives show an alert; other rewards are left to notification
 				// listeners.
-				if((place.Equals(AdManager.kRewardAdGems)) || (place.Equals(AdManager.kRewardAd1Life)))
+				if((AdManager.kRewardAdGems.Equals(place)) || (AdManager.kRewardAd1Life.Equals(place)))
                 {
 				    UIAlertView.showAlertWithTitle("Reward", string.Format("You have just received {0} {1}", amount, (string.IsNullOrEmpty(name) ? string.Empty : name)));
 				}				

@@ -137,8 +137,8 @@ public class ApiAuth : Api
 
     public void changeUsername(string newUsername, string accessToken, RESPONSE_HANDLER<ChangeUsernameResponseData> responseHandler)
     {
-        // Username and token go into the query string as given, without escaping.
-        string apiRequestParams = string.Format("{0}?username={1}&token={2}", m_changeUsernameApi, newUsername, accessToken);
+        // The username is escaped for the query string; the token goes as given.
+        string apiRequestParams = string.Format("{0}?username={1}&token={2}", m_changeUsernameApi, System.Uri.EscapeDataString(newUsername), accessToken);
         apiRequest(apiRequestParams).start(delegate(URLRequest request, Error error) {
             request.debugPrint();
 

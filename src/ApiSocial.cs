@@ -141,9 +141,10 @@ public class ApiSocial : Api {
 		Facebook.Unity.FB.LogInWithReadPermissions(permissions, delegate( Facebook.Unity.ILoginResult result ) {
 			// login operation error check:
 			if (result.Error != null) {
-				// A Facebook error goes to the pre-response handler only; the final handler is not
-				// called on this path.
+				// A Facebook error goes to the pre-response handler, then to the final handler, which
+				// always ends the login.
 				this.sendResponse(responseData, new ApiError(ApiError.Code.FacebookOperationError, result.Error, null), preResponseHandler );
+				this.sendResponse(responseData, new ApiError(ApiError.Code.FacebookOperationError, result.Error, null), responseHandler );
 				return;
 			}
 			// check if user canceled login operation:
@@ -268,7 +269,7 @@ public class ApiSocial : Api {
 			responseData.friends = friends.ToArray();
 			
 			this.sendResponse( responseData, null, responseHandler);
-		}, new Dictionary<string,string>() { {"offset", offset.ToString()}, {"limith", limith.ToString()} });
+		}, new Dictionary<string,string>() { {"offset", offset.ToString()}, {"limit", limith.ToString()} });
 		
 		return true;
 	}

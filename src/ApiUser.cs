@@ -591,11 +591,12 @@ public class ApiUser : Api
 			RequestMultiplayerLogResponseData responseData = new RequestMultiplayerLogResponseData();
 			Error callbackError = error;
 			
-			// This method and the ones below read responseJson even when the transport reported an
-			// error. A failed request then shows up as an invalid-token error, which may trigger a
-			// refresh.
+			// In this method and the ones below a transport error is passed on as it is; only a
+			// reply is checked for an invalid token, which may trigger a refresh.
 			Dictionary jsonDict = request.responseJson;
-			if (!validateToken(jsonDict)) {
+			if (null != error) {
+				// Passed on as it is.
+			} else if (!validateToken(jsonDict)) {
 				callbackError = new ApiError(ApiError.Code.InvalidToken);
 			} else {
 				// A missing "total" counts as 0 unread.
@@ -632,7 +633,9 @@ public class ApiUser : Api
 			Error callbackError = error;
 			
 			Dictionary jsonDict = request.responseJson;
-			if (!validateToken(jsonDict)) {
+			if (null != error) {
+				// Passed on as it is.
+			} else if (!validateToken(jsonDict)) {
 				callbackError = new ApiError(ApiError.Code.InvalidToken);
 			} else {
 				List jsonList = jsonDict.listForKey ("list");
@@ -682,7 +685,9 @@ public class ApiUser : Api
 			Error callbackError = error;
 			
 			Dictionary jsonDict = request.responseJson;
-			if (!validateToken(jsonDict)) {
+			if (null != error) {
+				// Passed on as it is.
+			} else if (!validateToken(jsonDict)) {
 				callbackError = new ApiError(ApiError.Code.InvalidToken);
 			}
 
@@ -722,7 +727,9 @@ public class ApiUser : Api
 			Error callbackError = error;
 
 			Dictionary jsonDict = request.responseJson;
-			if (!validateToken(jsonDict)) {
+			if (null != error) {
+				// Passed on as it is.
+			} else if (!validateToken(jsonDict)) {
 				callbackError = new ApiError(ApiError.Code.InvalidToken);
 			} else {
 				List jsonList = jsonDict.listForKey ("rows");
@@ -786,7 +793,9 @@ public class ApiUser : Api
 			Error callbackError = error;
 
 			Dictionary jsonDict = request.responseJson;
-			if (!validateToken(jsonDict)) {
+			if (null != error) {
+				// Passed on as it is.
+			} else if (!validateToken(jsonDict)) {
 				callbackError = new ApiError(ApiError.Code.InvalidToken);
 			} else {
 				// A "logged" of 0, or a missing value, is reported as failure even when the token

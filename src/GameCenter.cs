@@ -373,13 +373,13 @@ public class GameCenter : MonoBehaviour
 
     public void reportAchievement(LocalAchievement achievement, long steps)
     {
+        // increment steps until authentication, we need to report it before
+        achievement.nextSteps += steps;
+
         if (!isAuthenticated)
         {
             return;
         }
-
-        // increment steps until authentication, we need to report it before
-        achievement.nextSteps += steps;
 
         // Steps are consumed only once pending steps reach the total. Partial progress stays in
         // nextSteps.
@@ -398,7 +398,11 @@ public class GameCenter : MonoBehaviour
                 GooglePlayGames.PlayGamesPlatform.Instance.ReportProgress(achievement.id,
                     100.0, (bool success) =>
                     {
-                        // handle success or failure
+                        // a failed report keeps its steps pending, to be sent again
+                        if (!success)
+                        {
+                            achievement.nextSteps += consumed;
+                        }
                     });
             }
             else
@@ -408,7 +412,11 @@ public class GameCenter : MonoBehaviour
                     (int) consumed,
                     (bool success) =>
                     {
-                        // handle success or failure
+                        // a failed report keeps its steps pending, to be sent again
+                        if (!success)
+                        {
+                            achievement.nextSteps += consumed;
+                        }
                     });
             }
         }
@@ -427,9 +435,8 @@ public class GameCenter : MonoBehaviour
 
         // check if we slave pending achievements
         bool needsCaching = false;
-        // Reads the map field directly, so it relies on the achievements property having loaded it
-        // earlier.
-        m_localAchievementsMap.foreachKVP<GameCenter.LocalAchievement>((key, value) =>
+        // Through the property, which loads the cached map on first use.
+        achievements.foreachKVP<GameCenter.LocalAchievement>((key, value) =>
         {
             if (value.pending)
             {
@@ -446,7 +453,11 @@ public class GameCenter : MonoBehaviour
                     GooglePlayGames.PlayGamesPlatform.Instance.ReportProgress(value.id,
                         100.0, (bool success) =>
                         {
-                            // handle success or failure
+                            // a failed report keeps its steps pending, to be sent again
+                            if (!success)
+                            {
+                                value.nextSteps += consumed;
+                            }
                         });
                 }
                 else
@@ -455,7 +466,11 @@ public class GameCenter : MonoBehaviour
                         (int) consumed,
                         (bool success) =>
                         {
-                            // handle success or failure
+                            // a failed report keeps its steps pending, to be sent again
+                            if (!success)
+                            {
+                                value.nextSteps += consumed;
+                            }
                         });
                 }
 
@@ -487,7 +502,7 @@ public class GameCenter : MonoBehaviour
     {
         if (this.isAuthenticated)
         {
-            GooglePlayGames.PlayGamesPlatform.Instance.ShowLeaderboardUI();
+            GooglePlayGames.PlayGamesPlatform.Instance.ShowAchievementsUI();
         }
     }
 

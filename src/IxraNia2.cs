@@ -108,9 +108,9 @@ public class IxraNia2 : MonoBehaviour
         {
             var userInfo = aNotification.userInfo;
 
-            // A missing place gives null, and Equals on it throws.
+            // A missing place gives null, which matches no place.
             var place = userInfo.stringValueForKey("place", null);
-            if (place.Equals("aob_rewardGems"))
+            if ("aob_rewardGems".Equals(place))
             {
                 var rewardGems = userInfo.intValueForKey("reward", 0);
                 // A zero or missing reward credits nothing.

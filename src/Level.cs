@@ -47,9 +47,8 @@ public class Level : UnityEngine.MonoBehaviour
         NotificationCenter.defaultCenter.addObserver(this, "AdProviderNotification.kRewardedAd", delegate(Notification aNotification) {
             Dictionary d = aNotification.userInfo;
             string place = d.stringValueForKey("place", null);
-            // The place string is dereferenced without a check, so a notification that lacks
-            // "place" throws here.
-            if (place.Equals("aob_rewardBall") && weakSelf  && weakSelf.m_ballSetNodeForAdReward != (Level.BallSetNode)null) {
+            // A notification that lacks "place" gives null, which matches no place.
+            if ("aob_rewardBall".Equals(place) && weakSelf  && weakSelf.m_ballSetNodeForAdReward != (Level.BallSetNode)null) {
                 int _amount = d.intValueForKey("reward", 0);
                 if (0 < _amount)
                 {

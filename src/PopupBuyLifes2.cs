@@ -104,7 +104,7 @@ public class PopupBuyLifes2:Popup2 {
             NotificationCenter.defaultCenter.addObserver(this, "AdProviderNotification.kRewardedAd", delegate(Notification aNotification) {
                 Dictionary userInfo = aNotification.userInfo;
                 string place = userInfo.stringValueForKey("place");
-                if (place.Equals("aob_reward1Life")) {
+                if ("aob_reward1Life".Equals(place)) {
                     int reward = userInfo.intValueForKey("reward");
                     if (reward > 0) {
                         UserStatusMeta userStatus = new UserStatusMeta();

@@ -206,7 +206,7 @@ public class PopupGameOverVictory2 : Popup2 {
 				Dictionary userInfo = aNotification.userInfo;
 				string place = userInfo.stringValueForKey("place", null);
 				
-				if(weakSelf && place.Equals("aob_rewardDoubleResources")){
+				if(weakSelf && "aob_rewardDoubleResources".Equals(place)){
 					weakSelf.rewardAdButtonEnabled = false;
 					// The label shows double, but only one extra m_wonSilverValue is committed
 					// because the first share was already granted.

@@ -760,7 +760,7 @@ public class Session : MonoBehaviour
     {
         get
         {
-            string encoded = PlayerPrefs.GetString(kMyBaseMetaLocalCacheName);
+            string encoded = PlayerPrefs.GetString(userDependentCacheName(kMyBaseMetaLocalCacheName));
             Dictionary objectMyBaseMeta = string.IsNullOrEmpty(encoded) ? null : (Dictionary)Json.Deserialize(encoded);
             MyBaseMeta decodedMyBaseMeta = new MyBaseMeta();
             decodedMyBaseMeta.deserializeLocal(objectMyBaseMeta, defaultBaseMeta);
@@ -775,12 +775,12 @@ public class Session : MonoBehaviour
                 if(null != serializedMyBaseMeta)
                 {
                     string encoded = Json.Serialize(serializedMyBaseMeta);
-                    PlayerPrefs.SetString(kMyBaseMetaLocalCacheName, encoded);
+                    PlayerPrefs.SetString(userDependentCacheName(kMyBaseMetaLocalCacheName), encoded);
                     Debug.Log("ASSIGNED myBaseMetaLocal needsCommitFromLocal: " + value.needsCommitFromLocal);
                 }
             } else
             {
-                PlayerPrefs.DeleteKey(kMyBaseMetaLocalCacheName);
+                PlayerPrefs.DeleteKey(userDependentCacheName(kMyBaseMetaLocalCacheName));
             }
             PlayerPrefs.Save();
         }
@@ -1235,6 +1235,7 @@ public class Session : MonoBehaviour
                       null != responseData.bricksMeta &&
                       null != responseData.ballsMeta &&
                       null != responseData.skillsMeta &&
+                      null != responseData.powerupsMeta &&
                       null != responseData.paddlesMeta &&
                       null != responseData.chaptersMeta &&
                       null != responseData.levelsMeta &&
@@ -1476,7 +1477,7 @@ public class Session : MonoBehaviour
     
     public bool registerPushNotificationToken(string pushNotificationsToken, OPERATION_COMPLETION completion)
     {
-        return m_apiUser.requestRegisterPushNotificationToken(m_accessToken, pushNotificationsToken,
+        return apiUser.requestRegisterPushNotificationToken(m_accessToken, pushNotificationsToken,
             delegate (Api.ResponseData__ responseData) {
 
                 if (null != completion)
@@ -1683,12 +1684,13 @@ public class Session : MonoBehaviour
                             if(null != myBaseMetaLocal && myBaseMetaLocal.needsCommitFromLocal)
                             {
                                 m_myBaseMeta = myBaseMetaLocal;
-                                // If this upload fails, requestMyBaseCompletion never runs, so
-                                // RequestingSaveGame stays set and the save game is not requested
-                                // again.
+                                // A failed upload ends this request as a failed base read does, so
+                                // the save game is requested again on a later frame.
                                 this.saveMyBaseMetaData(delegate(Session session, Error error){
                                     if(null == error) {
                                         requestMyBaseMetaData(requestMyBaseCompletion);
+                                    } else {
+                                        requestMyBaseCompletion(session, error);
                                     }
                                 });
                             } else
@@ -1941,7 +1943,7 @@ public class Session : MonoBehaviour
                 {
                     completion(this, responseData.numLogsMax, responseData.logs, responseData.error);
                 }
-                if(null != responseData.error)
+                if(null == responseData.error)
                 {
                     unreadDefenseLogCount = 0;
                 }

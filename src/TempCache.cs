@@ -29,7 +29,9 @@ public class TempCache
 	
 	public static byte[] readData(string filename)
 	{
-		FileStream fs = System.IO.File.OpenRead(string.Format("{0}/{1}.bytes", Application.temporaryCachePath, filename));
+		// A missing file (the operating system may have cleared the folder) reads as an empty one.
+		string path = string.Format("{0}/{1}.bytes", Application.temporaryCachePath, filename);
+		FileStream fs = System.IO.File.Exists(path) ? System.IO.File.OpenRead(path) : null;
 
 		byte[] bytes = null;
 		// An empty file yields null, which the async read reports as a failure.
@@ -37,7 +39,9 @@ public class TempCache
 		{
 			bytes = new byte[fs.Length];
 			fs.Read(bytes, 0, (int)fs.Length);
-			
+		}
+		if (null != fs)
+		{
 			fs.Close();
 		}
 		

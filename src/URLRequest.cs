@@ -16,6 +16,7 @@ public class URLRequest : MonoBehaviour
     private COMPLETION m_completionBlock;
     private WWW m_www;
     private bool m_isCancelled;
+    private Dictionary<string, string> m_headers = new Dictionary<string, string>();
 
     public static URLRequest requestWithURL(string URL)
     {
@@ -40,7 +41,7 @@ public class URLRequest : MonoBehaviour
         {
             foreach (var header in headers)
             {
-                form.headers[header.Key] = header.Value;
+                m_headers[header.Key] = header.Value;
             }
         }
         if (fields != null)
@@ -149,7 +150,21 @@ public class URLRequest : MonoBehaviour
 
     private IEnumerator execute(WWWForm form)
     {
-        m_www = (form != null) ? new WWW(m_URL, form.data) : new WWW(m_URL);
+        if (form != null)
+        {
+            // WWWForm.headers is a new copy holding the form's content type; the caller's headers
+            // go over it.
+            Dictionary<string, string> headers = form.headers;
+            foreach (var header in m_headers)
+            {
+                headers[header.Key] = header.Value;
+            }
+            m_www = new WWW(m_URL, form.data, headers);
+        }
+        else
+        {
+            m_www = new WWW(m_URL);
+        }
 
         yield return m_www;
 

@@ -32,6 +32,7 @@ namespace GameServer
 		readonly State m_state;
 		readonly List<string> m_calls = new List<string>();
 		readonly HashSet<string> m_expiredTokens = new HashSet<string>();
+		readonly HashSet<string> m_failNext = new HashSet<string>();
 		HttpListener m_listener;
 
 		public Server(string stateFile, string metadataFile = null)
@@ -53,6 +54,9 @@ namespace GameServer
 
 		/// <summary>A test's own call: the token fails the authed endpoints until user/reftoken renews it.</summary>
 		public void ExpireToken(string token) { lock (m_state) m_expiredTokens.Add(token); }
+
+		/// <summary>A test's own call: the next request to the api (e.g. "actions/user/update_level") fails with a server error.</summary>
+		public void FailNext(string api) { lock (m_state) m_failNext.Add(api); }
 
 		public void Start(int port = 0)
 		{
@@ -125,8 +129,13 @@ namespace GameServer
 				m_calls.Add(api);
 				try
 				{
-					answer = respond(api, query);
-					if (answer == null)
+					bool fail = m_failNext.Remove(api);
+					answer = fail ? error("Refused by the test") : respond(api, query);
+					if (fail)
+					{
+						code = 500;
+					}
+					else if (answer == null)
 					{
 						Console.Error.WriteLine("GameServer: unknown api " + request.RawUrl);
 						code = 404;

@@ -10,7 +10,8 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    /// GET for new WWW(url), POST of the bytes (as a form) for new WWW(url, postData); runs in the background.
+    /// GET for new WWW(url), POST of the bytes (as a form, or with the given headers) for new WWW(url, postData);
+    /// runs in the background.
     public class WWW : IDisposable
     {
         static readonly HttpClient s_client = new HttpClient();
@@ -22,7 +23,9 @@ namespace UnityEngine
 
         public WWW(string url) : this(url, null) { }
 
-        public WWW(string url, byte[] postData)
+        public WWW(string url, byte[] postData) : this(url, postData, null) { }
+
+        public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             HttpRequestMessage request;
             try
@@ -38,6 +41,13 @@ namespace UnityEngine
             {
                 request.Content = new ByteArrayContent(postData);
                 request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
+            }
+            foreach (var header in headers ?? new Dictionary<string, string>())
+            {
+                if (header.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase) && request.Content != null)
+                    request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse(header.Value);
+                else
+                    request.Headers.TryAddWithoutValidation(header.Key, header.Value);
             }
             Task.Run(() => Send(request));
         }
@@ -124,19 +134,18 @@ namespace UnityEngine
     {
         readonly List<(string, string)> m_fields = new List<(string, string)>();
         readonly List<(string, byte[])> m_files = new List<(string, byte[])>();
-        readonly Dictionary<string, string> m_headers = new Dictionary<string, string>();
         const string kBoundary = "UnityStandInFormBoundary";
 
         public void AddField(string fieldName, string value) { m_fields.Add((fieldName, value ?? "")); }
         public void AddBinaryData(string fieldName, byte[] contents) { m_files.Add((fieldName, contents)); }
 
+        /// A new dictionary on each read, holding the form's content type.
         public Dictionary<string, string> headers
         {
             get
             {
-                m_headers["Content-Type"] = m_files.Count == 0 ? "application/x-www-form-urlencoded"
-                    : "multipart/form-data; boundary=" + kBoundary;
-                return m_headers;
+                return new Dictionary<string, string> { { "Content-Type", m_files.Count == 0 ? "application/x-www-form-urlencoded"
+                    : "multipart/form-data; boundary=" + kBoundary } };
             }
         }
 

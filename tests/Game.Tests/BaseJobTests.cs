@@ -228,11 +228,65 @@ public class BaseJobTests
 		}
 		Assert.NotNull(ServerBase().editableLevelMeta.bricksMapping[0, 0]);
 
+		// At the next start the server fails the first upload: the save game's download is asked again, with it.
+		GameWorld.Server.FailNext("actions/user/update_level");
 		world.Restart();
 		Assert.True(world.RunUntil(() => world.MapAndMenuShown));
 		Assert.True(world.RunUntil(() => null == ServerBase().editableLevelMeta.bricksMapping[0, 0]));
 		Assert.NotNull(ServerBase().editableLevelMeta.bricksMapping[1, 3]);
 		Assert.False(Session.sharedSession.myBaseMetaLocal.needsCommitFromLocal);
+	}
+
+	[Fact]
+	public void AnUnsentChangeStaysWithItsPlayerWhenFacebookSwitchesTheDeviceToAnotherAccount()
+	{
+		string facebookId = "fb_" + System.Guid.NewGuid().ToString("N");
+		System.Environment.SetEnvironmentVariable("FB_USER_ID", facebookId);
+		try
+		{
+			// Another player, linked to the Facebook account from its profile.
+			var other = new GameWorld();
+			other.Boot();
+			int otherId = Session.sharedSession.user.id;
+			Press(GameWorld.Field<UIButtonNative>(Driver.OpenProfile(other), "m_connectButton"));
+			other.RunFrames(2);
+			Press(GameWorld.Field<UIButtonNative>(LoginFbPopup2.sharedPopup, "m_connectButton"));
+			Assert.True(other.RunUntil(() => GameWorld.Me.FacebookId == facebookId));
+			string otherBase = GameWorld.Me.Base?.ToJsonString();
+
+			// This player sells a brick while the server is down, then connects the same account from the base's
+			// request popup: the device switches to the other player, whose base gets nothing of the change.
+			var world = OpenMap();
+			ArrangeBase(world, Core(1), (0, 0, 1, 0, 0));
+			var editor = EnterBase(world);
+			GameWorld.Server.Stop();
+			try
+			{
+				Tap(world, editor.bricks[0, 0]);
+				Press(GameWorld.Field<Button>(HudLevelEditor2.sharedHudLevelEditor, "m_sellBrickButton"));
+				world.RunFrames(1);
+				Press(GameWorld.Field<Button>(PopupSellBrick2.sharedPopup, "m_sellButton"));
+				Assert.True(world.RunUntil(() => Session.sharedSession.myBaseMeta.needsCommitFromLocal));
+			}
+			finally
+			{
+				GameWorld.RestartServer();
+			}
+			Press(GameWorld.Field<Button>(HudLevelEditor2.sharedHudLevelEditor, "m_requestResourcesButton"));
+			world.RunFrames(1);
+			Press(GameWorld.Field<UIButtonNative>(PopupRequestResources2.sharedPopup, "m_connectButton"));
+			world.RunFrames(2);
+			int calls = GameWorld.Server.Calls.Count;
+			Press(GameWorld.Field<UIButtonNative>(LoginFbPopup2.sharedPopup, "m_connectButton"));
+			Assert.True(world.RunUntil(() => Session.sharedSession.user.id == otherId
+				&& GameWorld.Server.Calls.Skip(calls).Contains("actions/user/get_level")));
+			world.RunFrames(30);
+			Assert.Equal(otherBase, GameWorld.ServerUser(otherId).Base?.ToJsonString());
+		}
+		finally
+		{
+			System.Environment.SetEnvironmentVariable("FB_USER_ID", null);
+		}
 	}
 
 	// ---- the rules ----

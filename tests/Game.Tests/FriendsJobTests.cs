@@ -588,5 +588,49 @@ public class FriendsJobTests
 		table.OnEndDrag(null);
 		Assert.True(victimWorld.RunUntil(() => pageRequests() == requests + 4));
 		Assert.Equal(51, logs.Count);
+
+		// With the server down the page fails as it is (no token refresh) and ends its loading; back up, a scroll
+		// asks again.
+		victimWorld.RunUntil(() => !GameWorld.Field<bool>(popup, "m_isLoadingMoreLogs"));
+		GameWorld.Server.Stop();
+		try
+		{
+			table.OnBeginDrag(null);
+			table.OnEndDrag(null);
+			Assert.True(victimWorld.RunUntil(() => !GameWorld.Field<bool>(popup, "m_mustLoadMoreLogs")
+				&& !GameWorld.Field<bool>(popup, "m_isLoadingMoreLogs")));
+		}
+		finally
+		{
+			GameWorld.RestartServer();
+		}
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<UIAlertView>());
+		table.OnBeginDrag(null);
+		table.OnEndDrag(null);
+		Assert.True(victimWorld.RunUntil(() => pageRequests() == 1));
+	}
+
+	[Fact]
+	public void FacebookFriendsArriveFiftyAPage()
+	{
+		try
+		{
+			GameWorld world = newPlayer(0);
+			Environment.SetEnvironmentVariable("FB_FRIENDS", string.Join(",", Enumerable.Range(1, 51).Select(i => "fb_page_" + i + ":Friend " + i)));
+			world.RunFrames(1);
+			press(GameWorld.Field<UIButtonNative>(MainMenu2.sharedMenu, "m_challengeButton"));
+			Assert.True(world.RunUntil(() => PopupChallengeFriends2.sharedPopup));
+			PopupChallengeFriends2 popup = PopupChallengeFriends2.sharedPopup;
+			world.RunFrames(1);
+			connectFacebook(world, GameWorld.Field<UIButtonNative>(popup, "m_connectButton"));
+			List<FriendMeta> friends = GameWorld.Field<List<FriendMeta>>(popup, "m_friendsList");
+			Assert.True(world.RunUntil(() => friends.Count > 0));
+			world.RunFrames(30);
+			Assert.Equal(50, friends.Count);
+		}
+		finally
+		{
+			forgetFacebookAccounts();
+		}
 	}
 }

@@ -13,13 +13,20 @@ public class ServerJobTests
 		UserStatusMeta delta = new UserStatusMeta();
 		delta.gold = 25;
 		Session.sharedSession.commitUserStatusMeta(delta);
-		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Gold == gold + 25), "set_status never reached the server");
+		// A second commit while the push runs goes in the next push, and the first is not sent again.
+		world.RunFrames(1);
+		UserStatusMeta more = new UserStatusMeta();
+		more.gold = 5;
+		Session.sharedSession.commitUserStatusMeta(more);
+		Assert.True(world.RunUntil(() => GameWorld.Me.Status.Gold == gold + 30), "set_status never reached the server");
+		world.RunFrames(30);
+		Assert.Equal(gold + 30, GameWorld.Me.Status.Gold);
 
 		int reads = GameWorld.Server.Calls.Count(c => c == "actions/user/get");
 		world.Restart();
 		Assert.True(world.RunUntil(() => world.MapAndMenuShown && GameWorld.Server.Calls.Count(c => c == "actions/user/get") > reads));
 		world.RunFrames(10);
-		Assert.Equal(gold + 25, Session.sharedSession.userStatus.gold);
+		Assert.Equal(gold + 30, Session.sharedSession.userStatus.gold);
 	}
 
 	[Fact]

@@ -58,7 +58,7 @@ namespace Facebook.Unity
 
 		/// <summary>
 		/// "me" answers the account's id and the fields asked for (name by default); "me/friends" answers
-		/// the page (formData offset and limith) of the accounts in FB_FRIENDS ("id:name,id:name"); any
+		/// the page (formData offset and limit) of the accounts in FB_FRIENDS ("id:name,id:name"); any
 		/// other query (the invitable friends) answers an empty list.
 		/// </summary>
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback, IDictionary<string, string> formData = null)
@@ -103,7 +103,7 @@ namespace Facebook.Unity
 				}
 				string value;
 				int offset = null != formData && formData.TryGetValue("offset", out value) ? int.Parse(value) : 0;
-				int limit = null != formData && formData.TryGetValue("limith", out value) ? int.Parse(value) : friends.Count;
+				int limit = null != formData && formData.TryGetValue("limit", out value) ? int.Parse(value) : friends.Count;
 				offset = Math.Min(offset, friends.Count);
 				answer["data"] = friends.GetRange(offset, Math.Min(limit, friends.Count - offset));
 				answer["summary"] = new Dictionary<string, object> { { "total_count", (long)friends.Count } };

@@ -80,6 +80,11 @@ namespace GooglePlayGames
 		{
 			Debug.Log("Play Games: leaderboards (no screen here)");
 		}
+
+		public void ShowAchievementsUI()
+		{
+			Debug.Log("Play Games: achievements (no screen here)");
+		}
 	}
 
 	class PlayGamesLocalUser : ILocalUser
