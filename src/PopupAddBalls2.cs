@@ -237,8 +237,10 @@ public class PopupAddBalls2 : Popup2
 			insertBallObserver(this, cell.ballResource, cell.ballMeta, cell.ballUpgradeLevelMeta, cell.ballsCount);
 		}
 
-		// Called after every ball is inserted so the receiver sees the full set.
+		// Called after every ball is inserted so the receiver sees the full set; cleared so a back
+		// press while the popup hides does not report the accepted attack as cancelled.
 		completionBlock(this, true);
+		completionBlock = null;
 
 		this.trackEvent("play");
 

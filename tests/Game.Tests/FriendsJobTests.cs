@@ -127,8 +127,14 @@ public class FriendsJobTests
 		GameWorld.Field<Button>(cell, "m_addButton").onClick.Invoke();
 		float cost = cell.totalSilverCost;
 		float silver = Session.sharedSession.userStatus.silver;
+		List<bool> replies = new List<bool>();
+		PopupAddBalls2.COMPLETION_BLOCK completion = balls.completionBlock;
+		balls.completionBlock = (sender, accepted) => { replies.Add(accepted); completion(sender, accepted); };
 		press(GameWorld.Field<UIButtonNative>(balls, "m_playButton"));
 		Assert.Equal(silver - cost, Session.sharedSession.userStatus.silver);
+		// Back pressed while the popup hides: the attack stays accepted, reported once.
+		press(balls.backButton);
+		Assert.Equal(new[] { true }, replies);
 
 		Assert.True(world.RunUntil(() => Level.currentLevel && Hud2.sharedHud && !PopupAddBalls2.sharedPopup, 300));
 		world.RunFrames(2);
