@@ -23,9 +23,9 @@ public class ChallengeFriendCell2 : UITableViewCellNative
 			{
 				cancelFriendPhotoDownload();
 				m_friendMeta = value;
-				// The spinner stays on until the friend's user data arrives; attacks are ignored
-				// while it shows.
-				m_loadingSpinner.SetActive(null==m_friendMeta.userMeta); 
+				// The spinner stays on until the friend's user data arrives (invitable friends have
+				// none and never wait); attacks are ignored while it shows.
+				m_loadingSpinner.SetActive(null==m_friendMeta.userMeta && !m_friendMeta.isInvitable); 
 				m_silverLabel.gameObject.SetActive(!m_loadingSpinner.activeSelf);
 				m_friendNameLabel.text			 = m_friendMeta.socialName;
 				syncUserMeta();

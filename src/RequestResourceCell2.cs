@@ -113,9 +113,9 @@ public class RequestResourceCell2 : UITableViewCellNative
             {
                 cancelFriendPhotoDownload();
                 m_friendMeta = value;
-                // The spinner stays on until this friend's user data arrives, and it blocks the
-                // request button.
-                m_loadingSpinner.SetActive(null == m_friendMeta.userMeta);
+                // The spinner stays on until this friend's user data arrives (invitable friends
+                // have none and never wait), and it blocks the request button.
+                m_loadingSpinner.SetActive(null == m_friendMeta.userMeta && !m_friendMeta.isInvitable);
                 m_silverLabel.gameObject.SetActive(!m_loadingSpinner.activeSelf);
                 m_friendNameLabel.text = m_friendMeta.socialName;
                 this.syncUserMeta();
