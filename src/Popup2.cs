@@ -8,10 +8,7 @@ using UnityEngine.UI;
 public class Popup2 : MonoBehaviour
 {
 	public const string kPopupWillAppearNotification = "kPopupWillAppearNotification";
-	/// <summary>
-	/// Both constants hold the same string, so observers of either name receive both posts.
-	/// </summary>
-	public const string kPopupWillDismissNotification = "kPopupWillAppearNotification";
+	public const string kPopupWillDismissNotification = "kPopupWillDismissNotification";
 	
 	private static Vector2 kShadowEffectDistance = new Vector2(3, -3);
 	
@@ -269,10 +266,12 @@ public class Popup2 : MonoBehaviour
 
 	protected virtual void onNativeBackButtonPressed()
 	{
-		AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-		AndroidJavaObject currentActivity = jc.GetStatic<AndroidJavaObject>("currentActivity");
-		// Default back action sends the app to the background through the Android activity.
-		currentActivity.Call<bool>("moveTaskToBack", true);
+		using (AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		using (AndroidJavaObject currentActivity = jc.GetStatic<AndroidJavaObject>("currentActivity"))
+		{
+			// Default back action sends the app to the background through the Android activity.
+			currentActivity.Call<bool>("moveTaskToBack", true);
+		}
 	}
 
 	public virtual void onBack()
