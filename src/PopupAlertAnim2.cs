@@ -23,7 +23,7 @@ public class PopupAlertAnim2 : Anim2
 		easeShow(0.0f, 1.0f, Ease.QuinticEaseOut, delegate(float p){                                                                                               canvasGroup.alpha = p; });
 
 		RectTransform rt = GetComponent<RectTransform>();
-		easeShow(0.0f, m_initialScale, Ease.QuinticEaseOut, delegate(float p){                                                                                       rt.transform.localScale = new Vector2(p, p); });
+		easeShow(0.0f, m_initialScale, Ease.QuinticEaseOut, delegate(float p){                                                                                       rt.transform.localScale = new Vector3(p, p, 1.0f); });
 	}
 	
 	protected override void dismiss()

@@ -21,7 +21,7 @@ public class PopupCloseButtonAnim2 : Anim2
         // The bounce ease grows the button from zero to its authored scale.
         easeShow(0.0f, m_initialScale, Ease.BounceEaseInOut, delegate(float val)
         {
-            rt.transform.localScale = new Vector2(val, val);
+            rt.transform.localScale = new Vector3(val, val, 1.0f);
         });
     }
 }

@@ -29,7 +29,7 @@ public class PopupContentFadeAnim2 : Anim2
 
 		RectTransform rt = GetComponent<RectTransform>();
 		// The content shrinks from 1.2 to its authored scale while fading in.
-		easeShow(1.2f, m_initialScale, Ease.CircularEaseOut, delegate(float p){rt.transform.localScale = new Vector2(p, p); });
+		easeShow(1.2f, m_initialScale, Ease.CircularEaseOut, delegate(float p){rt.transform.localScale = new Vector3(p, p, 1.0f); });
 	}
 
 	protected override void dismiss()
@@ -40,8 +40,6 @@ public class PopupContentFadeAnim2 : Anim2
 		if (!m_animatesScale) return;
 
 		RectTransform rt = GetComponent<RectTransform>();
-		// Uses easeShow, so this scale ease completes as a show and fires any show chain during a
-		// dismiss.
-		easeShow(m_initialScale, 1.2f, Ease.CircularEaseOut, delegate(float p){rt.transform.localScale = new Vector2(p, p);});
+		easeDismiss(m_initialScale, 1.2f, Ease.CircularEaseOut, delegate(float p){rt.transform.localScale = new Vector2(p, p);});
 	}
 }
