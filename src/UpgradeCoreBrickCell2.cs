@@ -318,9 +318,22 @@ public class UpgradeCoreBrickCell2 : UITableViewCellNative {
 	#region Tutorial
 	// Upgrade by tutorial
 	internal void startUpgradeForcedByTutorial() {
+		var nextBrickUpgradeLevelMeta = m_coreBrickStatus.brickMeta.upgradeLevels[m_coreBrickStatus.brickUpgradeLevelMeta.index + 1];
 		PopupConfirmUpgrade2.openSharedPopup(upgradable, (sender2, upgradable2, didUpgrade) => {
 			if (didUpgrade) {
-				upgradable = upgradable;
+				// The brick upgradable only previews, so the core's level, build time and base level
+				// are advanced and saved here, as the upgrade button does.
+				m_coreBrickStatus.brickUpgradeLevelMeta = nextBrickUpgradeLevelMeta;
+				m_coreBrickStatus.brickBuildTime = nextBrickUpgradeLevelMeta.buildTime;
+				upgradable = new BrickUpgradable(m_coreBrickStatus.brickMeta, nextBrickUpgradeLevelMeta.index);
+				
+				Session.sharedSession.syncMyBaseBuildTimeExternal(nextBrickUpgradeLevelMeta.buildTime);
+				Session.sharedSession.myBaseUpgradeLevel = nextBrickUpgradeLevelMeta.index + 1;
+				
+				Session.sharedSession.myBaseMeta.applyEdit(brickStatusToBrickMapping(), brickStatusToBuildTime());
+				Session.sharedSession.saveMyBaseMetaData(null, true);
+				
+				NotificationCenter.defaultCenter.postNotification(kBrickUpgradedNotification, this);
 			}
 		}).hideMainTitle();
 	}
