@@ -78,6 +78,7 @@ public class UpgradeCell2 : UITableViewCellNative {
 			m_upgradeLabel.gameObject.SetActive(true);
 			m_toLevelLabel.gameObject.SetActive(true);
 			
+			m_diffLabel.gameObject.SetActive(true);
 			m_maxUpgradedLabel.gameObject.SetActive(false);
 			
 			if (upgradable.coreLevelNeeded > Session.sharedSession.myBaseUpgradeLevel) {
