@@ -110,6 +110,7 @@ public class PopupProfile2 : Popup2 {
 			return m_connectButton.loading;
 		}
 		set {
+			m_connectButton.loading = value;
 			if(value == false){
 				UserMeta userMeta = Session.sharedSession.user;
 				UserStatusMeta userStatusMeta = userMeta.status;

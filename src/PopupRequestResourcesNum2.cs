@@ -104,8 +104,8 @@ public class PopupRequestResourcesNum2 : Popup2
         {
             m_requestButton.userInteractionEnabled = m_slider.value > 0.0f;
         }
-        // Back follows the request button, so back is also blocked whenever the slider is at zero.
-        m_backButton.userInteractionEnabled = m_requestButton.userInteractionEnabled;
+        // Back is blocked only while a request is pending.
+        m_backButton.userInteractionEnabled = !m_requestButton.loading;
     }
 
     protected override void destroy()
