@@ -465,6 +465,62 @@ public class FriendsJobTests
 		}
 	}
 
+	/// The list's content moved by step each frame (positive: down the list).
+	static void scroll(GameWorld world, UITableViewNative table, int frames, float step)
+	{
+		RectTransform content = GameWorld.Field<RectTransform>(table, "m_contentRectTransform");
+		for (int i = 0; i < frames; i++)
+		{
+			content.anchoredPosition += new Vector2(0f, step);
+			world.RunFrames(1);
+		}
+	}
+
+	/// A friends popup, connected to an account with 50 Facebook friends: the first page; a scroll past row 25 asks
+	/// for the next, which is empty; a friend who joins meanwhile comes with a later scroll there.
+	static void pageFriends(GameWorld world, Component popup)
+	{
+		string prefix = "fb_" + Guid.NewGuid().ToString("N") + "_";
+		string friends50 = string.Join(",", Enumerable.Range(0, 50).Select(i => prefix + i + ":Friend " + i));
+		Environment.SetEnvironmentVariable("FB_FRIENDS", friends50);
+		world.RunFrames(1);
+		connectFacebook(world, GameWorld.Field<UIButtonNative>(popup, "m_connectButton"));
+		List<FriendMeta> friends = GameWorld.Field<List<FriendMeta>>(popup, "m_friendsList");
+		Assert.True(world.RunUntil(() => friends.Count == 50));
+		UITableViewNative table = GameWorld.Field<UITableViewNative>(popup, "m_tableView");
+		scroll(world, table, 30, 100f);
+		Assert.Contains(table.visibleCells, c => friends.IndexOf(GameWorld.Field<FriendMeta>(c, "m_friendMeta")) > 25);
+		world.RunFrames(5);
+		Assert.Equal(50, friends.Count);
+
+		Environment.SetEnvironmentVariable("FB_FRIENDS", friends50 + "," + prefix + "50:Friend 50");
+		scroll(world, table, 5, -100f);
+		scroll(world, table, 10, 100f);
+		Assert.True(world.RunUntil(() => friends.Count == 51));
+	}
+
+	[Fact]
+	public void TheFriendsListsAskForTheNextPageAgainAfterAnEmptyOne()
+	{
+		try
+		{
+			GameWorld challenger = newPlayer(0);
+			challenger.RunFrames(1);
+			press(GameWorld.Field<UIButtonNative>(MainMenu2.sharedMenu, "m_challengeButton"));
+			Assert.True(challenger.RunUntil(() => PopupChallengeFriends2.sharedPopup));
+			pageFriends(challenger, PopupChallengeFriends2.sharedPopup);
+
+			GameWorld asker = newPlayer(0);
+			GameWorld.Field<Button>(openBase(asker), "m_requestResourcesButton").onClick.Invoke();
+			pageFriends(asker, PopupRequestResources2.sharedPopup);
+			Assert.Empty(PlayerLoopHost.Exceptions);
+		}
+		finally
+		{
+			forgetFacebookAccounts();
+		}
+	}
+
 	// ---- the rules ----
 
 	static UserMeta victimFromJson(string text)
