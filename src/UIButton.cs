@@ -242,7 +242,7 @@ public class UIButton : HybridInput {
 			{
 				// Hover is dropped before the flag changes, because showState does nothing once
 				// the button is disabled.
-				if (!isFocusable)
+				if (!isFocusable || isFocused)
 				{
 					onLooseFocus();
 				}
