@@ -443,8 +443,8 @@ public class UITableView : HybridInput {
 			} 
 			
 			// kSwipeThreshold is scaled by 0.01 into world units. For example, 15 gives a movement
-			// of 0.15. Until a move exceeds it, a release counts as a tap.
-			if( !m_isValidSwipeThreshold && Mathf.Abs( dist ) > kSwipeThreshold * 0.01f ) {
+			// of 0.15. Until the drag in its current direction exceeds it, a release counts as a tap.
+			if( !m_isValidSwipeThreshold && Mathf.Abs( currentTouchPos - m_swipeStartPos ) > kSwipeThreshold * 0.01f ) {
 				m_isValidSwipeThreshold = true;
 				if( !m_tableViewDidStartScroll ) {
 					m_tableViewDidStartScroll = true;
@@ -683,17 +683,17 @@ public class UITableView : HybridInput {
 				var nextCellSection =  null != imOnLastVisibleNode ? imOnLastVisibleNode.section : 0;
 				var nextCellRow = null != imOnLastVisibleNode ? imOnLastVisibleNode.row + 1 : 0;
 
-				if( nextCellRow >= m_tableViewDelegate.numberOfRowsInSection( this, nextCellSection ) ) {
+				if( nextCellRow >= tableViewDelegate.numberOfRowsInSection( this, nextCellSection ) ) {
 					nextCellRow = 0;
 					++nextCellSection;
 					// Skips empty sections but stops at the last section, so the check below can
 					// end the walk on a trailing empty section.
-					while( 0 == m_tableViewDelegate.numberOfRowsInSection( this, nextCellSection ) && nextCellSection < tableViewDelegate.numberOfSections( this ) - 1 ) {
+					while( 0 == tableViewDelegate.numberOfRowsInSection( this, nextCellSection ) && nextCellSection < tableViewDelegate.numberOfSections( this ) - 1 ) {
 						++nextCellSection;
 					}
 
 					// view is corrupted, it ends with section that has 0 rows
-					if( 0 == m_tableViewDelegate.numberOfRowsInSection( this, nextCellSection ) ) {
+					if( 0 == tableViewDelegate.numberOfRowsInSection( this, nextCellSection ) ) {
 						goto forceSorting;
 					}
 				}
@@ -811,9 +811,10 @@ forceSorting:
 						GameObject.DestroyImmediate( node.cell.gameObject );
 					}
 				}
-				// The kept node is in neither list after both are cleared. It becomes known again
-				// only through startNode on the first iteration.
+				// The kept node goes back into both lists after they are cleared, so it is recycled
+				// like any other and its row is not created a second time.
 				m_dequedCellMappingContainer.Clear();
+				m_dequedCellMappingContainer.Add( lastVisibleNode );
 
 				foreach( var node in m_cellMappingContainer ) {
 					if( null != node.cell && node != lastVisibleNode ) {
@@ -821,6 +822,7 @@ forceSorting:
 					}
 				}
 				m_cellMappingContainer.Clear();
+				m_cellMappingContainer.Add( lastVisibleNode );
 
 				// preserve content prevision
 				if( null != lastVisibleNode ) {
@@ -915,12 +917,13 @@ forceSorting:
 		}
 		
 		// Scrolls so the target row sits at the top. For example, rows of height 100 up to and
-		// including the target give contentSize 500 and an offset of 400.
-		m_contentOffset = contentSize - tableViewDelegate.heightOrWidthForRow( this, section, row );
+		// including the target give contentSize 500 and an offset of 400 (-400 horizontally, where
+		// offsets run negative).
+		m_contentOffset = ( m_allignement == Allignement.Vertical ) ? contentSize - tableViewDelegate.heightOrWidthForRow( this, section, row ) : -contentSize + tableViewDelegate.heightOrWidthForRow( this, section, row );
 		m_contentSize = contentSize;
 
 		if( contentSize > 0.0f ) {
-			var startPos = ( m_allignement == Allignement.Vertical ) ? -contentSize + tableViewDelegate.heightOrWidthForRow( this, section, row ) : -contentSize - tableViewDelegate.heightOrWidthForRow( this, section, row );
+			var startPos = ( m_allignement == Allignement.Vertical ) ? -contentSize + tableViewDelegate.heightOrWidthForRow( this, section, row ) : contentSize - tableViewDelegate.heightOrWidthForRow( this, section, row );
 			var newCell = tableViewDelegate.createCell( this, section, row );
 			newCell.transform.parent = contentNodeTr;
 			newCell.transform.localPosition = posToPositionForCell( startPos );
@@ -999,8 +1002,9 @@ forceSorting:
 			if( m_contentOffset < m_contentOffsetMin ) {
 				m_contentOffset = m_contentOffsetMin;
 				m_swipeDeceleration = 0.0f;
-			} else if( m_contentOffset > m_contentSize - m_tableViewVisibileSize  ) {
-				m_contentOffset = m_contentSize - m_tableViewVisibileSize;
+			} else if( m_contentOffset > Mathf.Max( m_contentOffsetMin, m_contentSize - m_tableViewVisibileSize ) ) {
+				// Content shorter than the view is held at the minimum, as the bounce does.
+				m_contentOffset = Mathf.Max( m_contentOffsetMin, m_contentSize - m_tableViewVisibileSize );
 				m_swipeDeceleration = 0.0f;
 			}
 
