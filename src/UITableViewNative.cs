@@ -79,7 +79,7 @@ public class UITableViewNative : MonoBehaviour, IBeginDragHandler, IEndDragHandl
 
         if (!m_contentRectTransform)
         {
-            m_contentRectTransform = GetComponentInChildren<RectTransform>();
+            m_contentRectTransform = m_scrollRect.content;
         }
 
         if (Delegate != null)
@@ -286,9 +286,10 @@ public class UITableViewNative : MonoBehaviour, IBeginDragHandler, IEndDragHandl
             }
             else
             {
-                // Empty table: rows are appended from the first row covering contentSize. Infinite
+                // Empty table: rows are appended from the first row, at the content's top. Infinite
                 // stops at the first row out of view. Finite continues until no row covers the
                 // offset, creating every row.
+                contentSize = 0f;
                 while (indexPathForOffset(contentSize, out section, out row))
                 {
                     lastCell = configureCell(Delegate.tableView_cellForRow(this, section, row), cell, contentSize);
@@ -415,7 +416,7 @@ public class UITableViewNative : MonoBehaviour, IBeginDragHandler, IEndDragHandl
         return false;
     }
 
-    private int m_deepestSection;
+    private int m_deepestSection = -1;
     private int m_deepestRow;
     #endregion
 

@@ -166,6 +166,8 @@ namespace UnityEngine.UI
 
     public class ScrollRect : UIBehaviour
     {
+        [SerializeField] RectTransform m_Content;
+        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
         public void StopMovement() { }
     }
 

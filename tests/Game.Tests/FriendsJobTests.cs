@@ -337,6 +337,8 @@ public class FriendsJobTests
 		Assert.True(victimWorld.RunUntil(() => table.visibleCells.Length == 1));
 		DefenseLogCell2 cell = (DefenseLogCell2)table.visibleCells.Single();
 		Assert.Equal("revenge_cell", cell.reuseIdentifier);
+		// The first row's top edge at the content's top, whatever height the content had before.
+		Assert.Equal(0f, cell.rectTransform.anchoredPosition.y + cell.rectTransform.rect.y + cell.rectTransform.rect.height);
 		Assert.Equal(attackerName, GameWorld.Field<Text>(cell, "m_friendNameLabel").text);
 		Assert.Equal("-5", GameWorld.Field<Text>(cell, "m_silverLabel").text);
 		Assert.True(GameWorld.Server.DefenseLogs.Single(l => l.Id == log.Id).Read);
