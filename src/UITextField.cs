@@ -20,6 +20,7 @@ public class UITextField : HybridInput
 
     private bool m_isFirstResponder;
     private TouchScreenKeyboard m_keyboard;
+    private Coroutine m_cursorBlink;
     private const string kMaterialSuffix = "(Clone)";
 
     [SerializeField] private string m_placeholderText = "UITextField";
@@ -127,12 +128,23 @@ public class UITextField : HybridInput
         // placeholder while editing.
         setVisibleText();
 
-        m_keyboard = TouchScreenKeyboard.Open(m_text, m_keyboardType, m_autocorrection, false, m_secured);
+        // A desktop has no touch screen keyboard; its typed keys are read by desktopKeyboardListen.
+        if (Application.isMobilePlatform)
+        {
+            m_keyboard = TouchScreenKeyboard.Open(m_text, m_keyboardType, m_autocorrection, false, m_secured);
+        }
+        else
+        {
+            StartCoroutine(desktopKeyboardListen());
+        }
 
         if (null != m_cursor)
         {
-            StopCoroutine(animateCursorBlink());
-            StartCoroutine(animateCursorBlink());
+            if (null != m_cursorBlink)
+            {
+                StopCoroutine(m_cursorBlink);
+            }
+            m_cursorBlink = StartCoroutine(animateCursorBlink());
         }
     }
 
@@ -149,7 +161,10 @@ public class UITextField : HybridInput
 
         if (null != m_cursor)
         {
-            StopCoroutine(animateCursorBlink());
+            if (null != m_cursorBlink)
+            {
+                StopCoroutine(m_cursorBlink);
+            }
             m_cursor.SetActive(false);
         }
 
@@ -189,7 +204,7 @@ public class UITextField : HybridInput
             // Masked text keeps the length but shows asterisks, e.g. "abc" shows as "***".
             if (true == m_secured)
             {
-                char[] foo = new char[m_text.Length];
+                char[] foo = new char[null != m_text ? m_text.Length : 0];
                 for (int i = 0; i < foo.Length; i++)
                 {
                     foo[i] = '*';
@@ -259,9 +274,9 @@ public class UITextField : HybridInput
                 char c = inputStr[i];
                 if (c == '\b') // backspace
                 {
-                    if (m_text.Length != 0)
+                    if (newText.Length != 0)
                     {
-                        newText = m_text.Substring(0, m_text.Length - 1);
+                        newText = newText.Substring(0, newText.Length - 1);
                         change = true;
                     }
                 }
