@@ -22,8 +22,10 @@ public class UIAlertView : MonoBehaviour
 	
 	private static void _showAlertWithTitle (string alertId, string title, string message, string ok, string cancel, string alt) 
 	{
-		AndroidJavaClass cls = new AndroidJavaClass("com.lanvedex.ctengine.AlertView");
-		cls.CallStatic("showAlertWithId", new object[] { alertId, title, message, ok, cancel, alt });
+		using (AndroidJavaClass cls = new AndroidJavaClass("com.lanvedex.ctengine.AlertView"))
+		{
+			cls.CallStatic("showAlertWithId", new object[] { alertId, title, message, ok, cancel, alt });
+		}
 	}
 
 	public static void showAlertWithTitle(string title, string message, string ok = "OK", string cancel = "Cancel", string alt = null, CompletionMethod completion = null) 
