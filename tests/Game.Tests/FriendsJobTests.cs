@@ -478,13 +478,14 @@ public class FriendsJobTests
 		}
 	}
 
-	/// A friends popup, connected to an account with 50 Facebook friends: the first page; a scroll past row 25 asks
-	/// for the next, which is empty; a friend who joins meanwhile comes with a later scroll there.
+	/// A friends popup, connected to an account with 51 Facebook friends: a first page of 50; a scroll past row 25
+	/// asks for the next, the last one, and then for an empty one; a friend who joins meanwhile comes with a later
+	/// scroll there.
 	static void pageFriends(GameWorld world, Component popup)
 	{
 		string prefix = "fb_" + Guid.NewGuid().ToString("N") + "_";
-		string friends50 = string.Join(",", Enumerable.Range(0, 50).Select(i => prefix + i + ":Friend " + i));
-		Environment.SetEnvironmentVariable("FB_FRIENDS", friends50);
+		string friends51 = string.Join(",", Enumerable.Range(0, 51).Select(i => prefix + i + ":Friend " + i));
+		Environment.SetEnvironmentVariable("FB_FRIENDS", friends51);
 		world.RunFrames(1);
 		connectFacebook(world, GameWorld.Field<UIButtonNative>(popup, "m_connectButton"));
 		List<FriendMeta> friends = GameWorld.Field<List<FriendMeta>>(popup, "m_friendsList");
@@ -492,13 +493,14 @@ public class FriendsJobTests
 		UITableViewNative table = GameWorld.Field<UITableViewNative>(popup, "m_tableView");
 		scroll(world, table, 30, 100f);
 		Assert.Contains(table.visibleCells, c => friends.IndexOf(GameWorld.Field<FriendMeta>(c, "m_friendMeta")) > 25);
+		Assert.True(world.RunUntil(() => friends.Count == 51));
 		world.RunFrames(5);
-		Assert.Equal(50, friends.Count);
+		Assert.Equal(51, friends.Count);
 
-		Environment.SetEnvironmentVariable("FB_FRIENDS", friends50 + "," + prefix + "50:Friend 50");
+		Environment.SetEnvironmentVariable("FB_FRIENDS", friends51 + "," + prefix + "51:Friend 51");
 		scroll(world, table, 5, -100f);
 		scroll(world, table, 10, 100f);
-		Assert.True(world.RunUntil(() => friends.Count == 51));
+		Assert.True(world.RunUntil(() => friends.Count == 52));
 	}
 
 	[Fact]
@@ -672,29 +674,5 @@ public class FriendsJobTests
 		table.OnBeginDrag(null);
 		table.OnEndDrag(null);
 		Assert.True(victimWorld.RunUntil(() => pageRequests() == 1));
-	}
-
-	[Fact]
-	public void FacebookFriendsArriveFiftyAPage()
-	{
-		try
-		{
-			GameWorld world = newPlayer(0);
-			Environment.SetEnvironmentVariable("FB_FRIENDS", string.Join(",", Enumerable.Range(1, 51).Select(i => "fb_page_" + i + ":Friend " + i)));
-			world.RunFrames(1);
-			press(GameWorld.Field<UIButtonNative>(MainMenu2.sharedMenu, "m_challengeButton"));
-			Assert.True(world.RunUntil(() => PopupChallengeFriends2.sharedPopup));
-			PopupChallengeFriends2 popup = PopupChallengeFriends2.sharedPopup;
-			world.RunFrames(1);
-			connectFacebook(world, GameWorld.Field<UIButtonNative>(popup, "m_connectButton"));
-			List<FriendMeta> friends = GameWorld.Field<List<FriendMeta>>(popup, "m_friendsList");
-			Assert.True(world.RunUntil(() => friends.Count > 0));
-			world.RunFrames(30);
-			Assert.Equal(50, friends.Count);
-		}
-		finally
-		{
-			forgetFacebookAccounts();
-		}
 	}
 }
