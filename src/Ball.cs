@@ -176,9 +176,8 @@ public class Ball : MonoBehaviour
 				return;
 			}
 
-			// Dividing again scales the direction by 1/speed; since y is then forced to ±1 and the
-			// result renormalised, the x friction offset weighs more at high speed.
-			velocityDir /= velocityMag;
+			// The unit direction keeps its x, y is forced to ±1 and the paddle's friction is added
+			// to x before renormalising, so the exit angle follows both the approach and the paddle.
 			velocityDir.y = velocityDir.y < 0f? -1f: 1f;
 			velocityDir.x += m_paddleFriction;
 			rigidBody.velocity = velocityDir.normalized * velocityMag;
