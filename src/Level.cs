@@ -74,8 +74,12 @@ public class Level : UnityEngine.MonoBehaviour
 
         this.updateSlowMo();
         
-        this.paddleController.gameObject.SetActive(true);
-        this.paddleController.paddle.gameObject.SetActive(true);
+        // Once the level is won or failed, the paddle stays as deactivateObjects left it.
+        if(!m_isVictory && !m_isFail)
+        {
+            this.paddleController.gameObject.SetActive(true);
+            this.paddleController.paddle.gameObject.SetActive(true);
+        }
         this.updateBalls();
         this.updateTimer();
         
