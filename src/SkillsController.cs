@@ -220,6 +220,8 @@ public class SkillsController : HybridInput
 					if (targetBricksCoords.Count > 0 && Level.currentLevel.executeSkillWithCost(m_skillCostToExecute)) {
 						AffectingBricksSkill skill = (AffectingBricksSkill)instantiateSkill(skillResource, skillMeta, skillUpgradeLevelMeta);
 						skill.targetCoords = targetBricksCoords.ToArray();
+						// The paid cast spends the choice; the next cast needs the skill chosen again.
+						m_skillTypeToExecute = Skill.Type.None;
 					}
 					return 0;
 				}
