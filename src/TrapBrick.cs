@@ -36,9 +36,14 @@ public class TrapBrick : Brick {
                 Session.sharedSession.globalSettings.stdBrickAppereance
             );
             this.showShape();
-        } else if (indexOfLevel == 0) {
+        } else if (indexOfLevel == 0 && !m_isDestroyed) {
+            // At the smallest size the trap goes with health left; its listeners hear of it as
+            // when health runs out.
             m_currentHealth = 0.0f;
             m_isDestroyed = true;
+            if (messageListener != null) {
+                messageListener(this, Message.BrickWasDestroyed, null);
+            }
         }
     }
 
