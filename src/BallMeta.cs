@@ -81,7 +81,8 @@ public class BallMeta : ISerializable
     
     /// <summary>
     /// a and b are array indices, not level numbers. Each level is scored as damage + damageRadius
-    /// + health; without percents the result is B's score divided by A's.
+    /// + health; without percents the result is B's score divided by A's, with percents that ratio
+    /// in percent.
     /// </summary>
     public float diffBetweenUpgradeLevels(int a, int b, bool percents = false)
     {
@@ -93,7 +94,7 @@ public class BallMeta : ISerializable
         
         if(percents)
         {
-            return ((avgB * avgA)/100.0f);
+            return ((avgB / avgA)*100.0f);
         }
         
         return (avgB/avgA);

@@ -76,7 +76,8 @@ public class BrickMeta : ISerializable
     
     /// <summary>
     /// a and b are array indices. A level's score sums bomb damage and radius, sniper damage,
-    /// bullet speed and frequency, and health; cannon values are not counted.
+    /// bullet speed and frequency, and health; cannon values are not counted. The result is B's
+    /// score divided by A's, with percents that ratio in percent.
     /// </summary>
     public float diffBetweenUpgradeLevels(int a, int b, bool percents = false)
     {
@@ -90,7 +91,7 @@ public class BrickMeta : ISerializable
         
         if(percents)
         {
-            return ((avgB * avgA)/100.0f);
+            return ((avgB / avgA)*100.0f);
         }
         
         return (avgB/avgA);

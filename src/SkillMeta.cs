@@ -45,7 +45,7 @@ public class SkillMeta : ISerializable {
 	/// <summary>
 	/// a and b are 0-based upgrade indices and must be in range. Damage counts twice, and size,
 	/// duration and frequency count by absolute value. Example: A sums to 10 and B to 15, so the
-	/// plain ratio is 1.5 and the percents branch gives 15*10/100 = 1.5.
+	/// plain ratio is 1.5 and the percents branch gives 15/10*100 = 150.
 	/// </summary>
 	public float diffBetweenUpgradeLevels(int a, int b, bool percents = false){
 		SkillUpgradeLevelMeta metaA = upgradeLevels[a];
@@ -60,7 +60,7 @@ public class SkillMeta : ISerializable {
 		if(!percents)
 			return linearB / linearA;
 		else
-			return linearB * linearA / 100;
+			return linearB / linearA * 100;
 	}
 }
 
