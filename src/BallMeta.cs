@@ -58,16 +58,16 @@ public class BallMeta : ISerializable
         if(m_lastUpgradeLevel > m_firstUpgradeLevel && m_lastUpgradeLevel > 0)
         {
             Dictionary dictLevels = dict.dictionaryForKey(kUpgradeLevels, null);
-            // The level dictionary must hold exactly l_levels entries; on a mismatch the error is
-            // logged and upgradeLevels stays null.
-            if(dictLevels.Count != m_lastUpgradeLevel)
+            // The level dictionary must hold one entry for each level from f_levels to l_levels; on
+            // a mismatch the error is logged and upgradeLevels stays null.
+            if(dictLevels.Count != m_lastUpgradeLevel - m_firstUpgradeLevel + 1)
             {
-                Debug.LogError("BallMeta error: upgrade levels metaDict count != lastUpgradeLevel: " +
-                               "" + dictLevels.Count + " != " + m_lastUpgradeLevel);
+                Debug.LogError("BallMeta error: upgrade levels metaDict count != levels from first to last: " +
+                               "" + dictLevels.Count + " != " + (m_lastUpgradeLevel - m_firstUpgradeLevel + 1));
                 return;
             }
 
-            m_upgradeLevels = new BallUpgradeLevelMeta[m_lastUpgradeLevel];
+            m_upgradeLevels = new BallUpgradeLevelMeta[m_lastUpgradeLevel - m_firstUpgradeLevel + 1];
             // Server keys run from f_levels to l_levels as strings and fill the array from index
             // 0, e.g. f_levels 1 and l_levels 5 read keys "1" to "5" into slots 0 to 4.
             for(int i = 0, j = m_firstUpgradeLevel; j <= m_lastUpgradeLevel; ++i, ++j)

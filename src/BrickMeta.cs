@@ -55,14 +55,14 @@ public class BrickMeta : ISerializable
         {
             Dictionary dictLevels = dict.dictionaryForKey(kUpgradeLevels, null);
             // On a count mismatch upgradeLevels stays null, so later indexing into it will throw.
-            if(dictLevels.Count != m_lastUpgradeLevel)
+            if(dictLevels.Count != m_lastUpgradeLevel - m_firstUpgradeLevel + 1)
             {
-                Debug.LogError("BrickMeta error: upgrade levels metaDict count != lastUpgradeLevel: " +
-                               "" + dictLevels.Count + " != " + lastUpgradeLevel);
+                Debug.LogError("BrickMeta error: upgrade levels metaDict count != levels from first to last: " +
+                               "" + dictLevels.Count + " != " + (m_lastUpgradeLevel - m_firstUpgradeLevel + 1));
                 return;
             }
 
-            m_upgradeLevels = new BrickUpgradeLevelMeta[m_lastUpgradeLevel];
+            m_upgradeLevels = new BrickUpgradeLevelMeta[m_lastUpgradeLevel - m_firstUpgradeLevel + 1];
             // Keys f_levels through l_levels fill array slots 0 upward, e.g. f_levels 1 and
             // l_levels 3 read keys "1", "2" and "3" into slots 0 to 2.
             for(int i = 0, j = m_firstUpgradeLevel; j <= m_lastUpgradeLevel; ++i, ++j)

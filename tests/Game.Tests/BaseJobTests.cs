@@ -257,6 +257,14 @@ public class BaseJobTests
 		Assert.Equal((-1, float.MaxValue), (skill.level, skill.cost));
 		var paddle = new PaddleUpgradable(session.allPaddlesMeta[0]);
 		Assert.Equal((1, 30f, 0, "+2"), (paddle.level, paddle.cost, paddle.coreLevelNeeded, paddle.prompt));
+		// Levels numbered from 0 (f_levels) load each of their entries, balls and bricks alike.
+		const string kFrom0 = "{\"id\":9,\"f_levels\":0,\"l_levels\":2,\"upgrade_levels\":{\"0\":{\"damage\":1,\"health\":1},\"1\":{\"damage\":2,\"health\":2},\"2\":{\"damage\":3,\"health\":3}}}";
+		var ballFrom0 = new BallMeta();
+		ballFrom0.deserialize((Dictionary<string, object>)MiniJSON.Json.Deserialize(kFrom0));
+		Assert.Equal(new[] { 1f, 2f, 3f }, ballFrom0.upgradeLevels.Select(l => l.damage));
+		var brickFrom0 = new BrickMeta();
+		brickFrom0.deserialize((Dictionary<string, object>)MiniJSON.Json.Deserialize(kFrom0));
+		Assert.Equal(new[] { 1f, 2f, 3f }, brickFrom0.upgradeLevels.Select(l => l.health));
 
 		// Silver short by 5 at 10 silver a gold: 1 gold; the upgrade advances the save game's record.
 		Grant(world, 25, 0);
