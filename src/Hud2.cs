@@ -230,14 +230,17 @@ public class Hud2 : MonoBehaviour
 
 	public void writeStarsProgress(bool isMultiplayer, float factor, float[] limiths, Vector3 lastHitBrickPos = default(Vector3))
 	{
-		// A zero factor or null limits resets the mask and picks stars or trophy by mode, but
-		// leaves the current progress and target untouched.
+		// A zero factor or null limits resets the mask, the progress and both bars, and picks
+		// stars or trophy by mode.
 		if (factor <= 0 || null == limiths)
 		{
 			m_starsT.gameObject.SetActive(!isMultiplayer);
 			m_TrophyT.gameObject.SetActive(isMultiplayer);
 
 			m_starFillMask = 0;
+			m_starsProgressCurrent = m_starsProgressTarget = 0;
+			m_starsMask.sizeDelta = new Vector2(0f,m_starsMask.sizeDelta.y);
+			m_trophyMask.sizeDelta = new Vector2(0f,m_trophyMask.sizeDelta.y);
 		}
 		else
 		{
