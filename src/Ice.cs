@@ -47,12 +47,13 @@ public class Ice : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Only a melting ice goes back to holding; the hold timer was reset when state 1 was entered,
-	/// so it holds the full new duration.
+	/// Only a melting ice goes back to holding; its timer, then counting the melt's sprites down,
+	/// restarts at 0, so it holds the full new duration.
 	/// </summary>
 	public void renew() {
 		if (2 == m_state) {
 			m_state = 1;
+			m_timer = 0.0f;
 		}
 	}
 
