@@ -61,9 +61,9 @@ public class ParticleEffect : MonoBehaviour {
 				effect.transform.localPosition = new Vector3(target.transform.localPosition.x, target.transform.localPosition.y, target.transform.localPosition.z - 10.0f);
 			}
 			
-			// Takes the parent's layer so the same camera renders it; a null target.parent throws
-			// here.
-			effect.layer = effect.transform.parent.gameObject.layer;
+			// Takes the parent's layer so the same camera renders it; a target at the scene root
+			// has no parent, and its own layer is taken.
+			effect.layer = (null != effect.transform.parent ? effect.transform.parent.gameObject : target).layer;
 		}
 		else {
 			// Uses the target's local coordinates even though the parent here is the level root,
