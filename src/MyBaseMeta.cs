@@ -135,6 +135,9 @@ public class MyBaseMeta : ISerializable {
 				m_onlineLevelMeta.deserialize(levelDict);
 				
 				m_brickBuildTimeMapping = levelDict.dictionaryForKey(MyBaseMeta.kBuildTime, null);
+			}else if(m_onlineLevelMeta == null){
+				m_onlineLevelMeta = new LevelMeta();
+				m_onlineLevelMeta.deserialize(defaultBaseMeta.serialize());
 			}
 			
 			m_timestampDiff = dict.longValueForKey("timeStampDiff", 0);
