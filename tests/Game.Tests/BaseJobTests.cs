@@ -390,6 +390,7 @@ public class BaseJobTests
 		Drag(world, a, editor.grid[0, 1]);
 		Assert.Same(a, editor.bricks[0, 1]);
 		Assert.Same(b, editor.bricks[0, 0]);
+		Assert.False(a.GetComponent<HybridInput>().isFocused);
 
 		// Near a cell, not on its centre: the nearest cell takes it.
 		Drag(world, b, editor.grid[2, 0].transform.position + new Vector3(0.3f, -0.2f, 0));
