@@ -213,19 +213,7 @@ public class BaseJobTests
 		var world = OpenMap();
 		ArrangeBase(world, Core(1), (0, 0, 1, 0, 0));
 		var editor = EnterBase(world);
-		GameWorld.Server.Stop();
-		try
-		{
-			Tap(world, editor.bricks[0, 0]);
-			Press(GameWorld.Field<Button>(HudLevelEditor2.sharedHudLevelEditor, "m_sellBrickButton"));
-			world.RunFrames(1);
-			Press(GameWorld.Field<Button>(PopupSellBrick2.sharedPopup, "m_sellButton"));
-			Assert.True(world.RunUntil(() => Session.sharedSession.myBaseMeta.needsCommitFromLocal));
-		}
-		finally
-		{
-			GameWorld.RestartServer();
-		}
+		SellOffline(world, editor.bricks[0, 0]);
 		Assert.NotNull(ServerBase().editableLevelMeta.bricksMapping[0, 0]);
 
 		// At the next start the server fails the first upload: the save game's download is asked again, with it.
@@ -259,19 +247,7 @@ public class BaseJobTests
 			var world = OpenMap();
 			ArrangeBase(world, Core(1), (0, 0, 1, 0, 0));
 			var editor = EnterBase(world);
-			GameWorld.Server.Stop();
-			try
-			{
-				Tap(world, editor.bricks[0, 0]);
-				Press(GameWorld.Field<Button>(HudLevelEditor2.sharedHudLevelEditor, "m_sellBrickButton"));
-				world.RunFrames(1);
-				Press(GameWorld.Field<Button>(PopupSellBrick2.sharedPopup, "m_sellButton"));
-				Assert.True(world.RunUntil(() => Session.sharedSession.myBaseMeta.needsCommitFromLocal));
-			}
-			finally
-			{
-				GameWorld.RestartServer();
-			}
+			SellOffline(world, editor.bricks[0, 0]);
 			Press(GameWorld.Field<Button>(HudLevelEditor2.sharedHudLevelEditor, "m_requestResourcesButton"));
 			world.RunFrames(1);
 			Press(GameWorld.Field<UIButtonNative>(PopupRequestResources2.sharedPopup, "m_connectButton"));
@@ -606,6 +582,24 @@ public class BaseJobTests
 	}
 
 	static void Press(UIButtonNative button) { Press(button.button); }
+
+	/// The brick sold while the server is down: the change waits on the device, then the server is up again.
+	static void SellOffline(GameWorld world, Brick brick)
+	{
+		GameWorld.Server.Stop();
+		try
+		{
+			Tap(world, brick);
+			Press(GameWorld.Field<Button>(HudLevelEditor2.sharedHudLevelEditor, "m_sellBrickButton"));
+			world.RunFrames(1);
+			Press(GameWorld.Field<Button>(PopupSellBrick2.sharedPopup, "m_sellButton"));
+			Assert.True(world.RunUntil(() => Session.sharedSession.myBaseMeta.needsCommitFromLocal));
+		}
+		finally
+		{
+			GameWorld.RestartServer();
+		}
+	}
 
 	static void Touch(GameWorld world, params Vector3[] path)
 	{
