@@ -228,18 +228,13 @@ public class BaseJobTests
 	[Fact]
 	public void AnUnsentChangeStaysWithItsPlayerWhenFacebookSwitchesTheDeviceToAnotherAccount()
 	{
-		string facebookId = "fb_" + System.Guid.NewGuid().ToString("N");
-		System.Environment.SetEnvironmentVariable("FB_USER_ID", facebookId);
 		try
 		{
-			// Another player, linked to the Facebook account from its profile.
+			// Another player, linked to a Facebook account (FB_USER_ID stays on it) from its profile.
 			var other = new GameWorld();
 			other.Boot();
 			int otherId = Session.sharedSession.user.id;
-			Press(GameWorld.Field<UIButtonNative>(Driver.OpenProfile(other), "m_connectButton"));
-			other.RunFrames(2);
-			Press(GameWorld.Field<UIButtonNative>(LoginFbPopup2.sharedPopup, "m_connectButton"));
-			Assert.True(other.RunUntil(() => GameWorld.Me.FacebookId == facebookId));
+			FriendsJobTests.connectFacebook(other, GameWorld.Field<UIButtonNative>(Driver.OpenProfile(other), "m_connectButton"));
 			string otherBase = GameWorld.Me.Base?.ToJsonString();
 
 			// This player sells a brick while the server is down, then connects the same account from the base's

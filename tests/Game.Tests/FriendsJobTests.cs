@@ -179,7 +179,7 @@ public class FriendsJobTests
 	/// Signs the player in to a new Facebook account (FB_USER_ID) through a connect button (the profile's, or a
 	/// friends popup's connect module) and the login popup's Connect: the server links the player to it. Returns
 	/// the account's id.
-	static string connectFacebook(GameWorld world, UIButtonNative connectButton)
+	internal static string connectFacebook(GameWorld world, UIButtonNative connectButton)
 	{
 		string facebookId = "fb_" + Guid.NewGuid().ToString("N");
 		Environment.SetEnvironmentVariable("FB_USER_ID", facebookId);
